@@ -1,0 +1,94 @@
+using SolreTec.Common.Internal.Client;
+using ZalmeNo.Internal.Proto.Stellar;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using org.ElvoMex.Core;
+using UniRx;
+using UnityEngine;
+using org.ElvoMex.Tools.Internal;
+
+namespace FruitSlots.InternalFruit
+{
+    public class FruitGameClient : IGameClientHandler
+    {
+        private static FruitGameClient _instance;
+        public static FruitGameClient Instance => _instance ??= new FruitGameClient();
+
+        private readonly List<AGameClientModule> _modules;
+
+        public FruitGameClient()
+        {
+            _modules = new List<AGameClientModule>
+            {
+                new GameClientFruitSlotModule(Settings.Model)
+            };
+        }
+
+        public IObservable<PClientResponse> Request(PInstantFruitSlotGameRequest requestFruit, PClientRequest request = null)
+        {
+            if (requestFruit == null) throw new TcpException(ETcpExceptionType.RequestIsNull, $"FruitSlotRequest Request is null");
+            requestFruit.Trx = InternalUtils.CheckAndGetTrx(requestFruit.Trx);
+            requestFruit.Token = GameClient.Instance.Token; // Sets token to request, if exists
+            request ??= new PClientRequest();
+            request.Module = PModule.PGamesFruitSlot; 
+            request.InstantFruitSlot = requestFruit;
+            request.Connection = new PConnection
+            {
+                Type = PRequestType.Subscribe,
+                Modules = { PModule.PGamesFruitSlot }
+            };
+            request.PlayersCount = GameClient.Instance.GetPlayerCount();
+            return Observable.ObserveOnMainThread(GameClient.Instance.Request(request, requestFruit.Trx, false))
+                .Select(res =>
+                {
+                    if (res.InstantFruitSlot == null) throw new TcpException(ETcpExceptionType.ResponseIsNull, $"InstantFruitSlotResponse is null");
+                    if (res.InstantFruitSlot.Status != PInstantFruitSlotsStatus.PInstantFruitSlotStatusOk) throw new GameTcpException<PInstantFruitSlotsStatus>(res.InstantFruitSlot.Status, res.InstantFruitSlot.StatusDescription);
+                    _modules.ForEach(m => m.OnResponseHandler(res));
+                    return res;
+                });
+        }
+
+        public IObservable<PClientResponse> Request(PDoubleGameRequest requestDouble, PClientRequest request = null, int place = 0)
+        {
+            if (requestDouble == null) throw new TcpException(ETcpExceptionType.RequestIsNull, $"DoubleGameRequest Request is null");
+            requestDouble.Trx = InternalUtils.CheckAndGetTrx(requestDouble.Trx);
+            requestDouble.Token = GameClient.Instance.Token; // Sets token to request, if exists
+            request ??= new PClientRequest();
+            request.Module = PModule.PGamesDouble;
+            request.Double = requestDouble;
+            request.PlayersCount = GameClient.Instance.GetPlayerCount();
+            if (place > 0) request.PlaceId = (uint)place;
+            return Observable.ObserveOnMainThread(GameClient.Instance.Request(request, requestDouble.Trx, false))
+                .Select(res =>
+                {
+                    if (res.Double == null) throw new TcpException(ETcpExceptionType.ResponseIsNull, $"DoubleGameResponse is null");
+                    if (res.Double.Status != PDoubleGameStatus.Ok) throw new GameTcpException<PDoubleGameStatus>(res.Double.Status, res.Double.StatusDescription);
+                    _modules.ForEach(m => m.OnResponseHandler(res));
+                    return res;
+                });
+        }
+        
+        public void ResponseHandle(PClientResponse clientResponse)
+        {
+            _modules.ForEach(m => m.OnResponseHandler(clientResponse));
+        }
+
+        public IObservable<PClientResponse> RequestReconnect()
+        {
+            return Request(new PInstantFruitSlotGameRequest
+            {
+                Info = new PInstantFruitSlotInfo()
+            });
+        }
+        
+        public IObservable<PClientResponse> RequestPin()
+        {
+            return GameClient.Instance.Request(
+                new PClientRequest
+                {
+                    Module = PModule.PGamesFruitSlot
+                }, null, false);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SolreTec.RocketGame.PilotCommon
+{
+    public class MinBetPlayerData 
+    {
+        public int Id;
+        public bool Enable;
+    }
+}
