@@ -1,0 +1,7 @@
+// Stands in for UnityEngine.Scripting: the code only imports the namespace.
+namespace UnityEngine.Scripting
+{
+    public class PreserveAttribute : System.Attribute
+    {
+    }
+}
