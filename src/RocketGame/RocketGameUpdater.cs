@@ -1,5 +1,6 @@
 using org.ElvoMex.Core.Games.Common;
 using static org.ElvoMex.Core.Settings;
+using Log = org.ElvoMex.Core.Log;
 using SolreTec.Common;
 using SolreTec.Common.Internal.Client;
 using ZalmeNo.Internal.Proto.Stellar;

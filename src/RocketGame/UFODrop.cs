@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using TMPro;
 using org.ElvoMex.Core;
 using org.ElvoMex.Tools.Anims;
+using AnimCore = org.ElvoMex.Tools.Anims.AnimCore;
 using org.ElvoMex.Core.Path;
 using static org.ElvoMex.Core.Settings;
 using System;

@@ -2,6 +2,7 @@ using TMPro;
 using UnityEngine;
 using org.ElvoMex.Core;
 using org.ElvoMex.Tools.Anims;
+using org.ElvoMex.Core.Path;
 
 namespace RocketGame
 {

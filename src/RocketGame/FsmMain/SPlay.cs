@@ -4,7 +4,7 @@ using org.ElvoMex.Core;
 using org.ElvoMex.Core.Games.Common;
 using org.ElvoMex.Core.Model;
 using org.ElvoMex.Core.Path;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using ZalmeNo.Internal.Proto.Stellar;
 using UniRx;
 using UnityEngine;

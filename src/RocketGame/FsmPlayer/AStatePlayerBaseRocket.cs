@@ -8,6 +8,7 @@ using org.ElvoMex.Core.FiniteStateMachine;
 using org.ElvoMex.Core.Games.Common;
 using org.ElvoMex.Core.Model;
 using org.ElvoMex.Core.Utils;
+using Translation = org.ElvoMex.Core.Translation;
 using org.ElvoMex.Tools.Internal;
 using RocketGame.UI.Players;
 using SolreTec.Common.Device;

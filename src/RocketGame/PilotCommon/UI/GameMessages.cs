@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using org.ElvoMex.Core;
 using org.ElvoMex.Core.Path;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using org.ElvoMex.Tools;
 using org.ElvoMex.Tools.Anims.AnimCore;
 using RocketGame.UI.State;

@@ -1,6 +1,6 @@
 using System;
 using SolreTec.Common.Internal.Client;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using SolreTec.RocketGame.InternalRocket;
 using UnityEngine;
 

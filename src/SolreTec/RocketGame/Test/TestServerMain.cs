@@ -140,7 +140,7 @@ namespace SolreTec.RocketGame.Test
             
             PlayerPrefs.SetInt("TestEnableCount", cntTest);
 
-            TestCfg.PathResult = Path.Combine(TestCfg.Path, "result", $"test_{cntTest}");
+            TestCfg.PathResult = System.IO.Path.Combine(TestCfg.Path, "result", $"test_{cntTest}");
             
             if (!Directory.Exists(TestCfg.PathResult))
             {
@@ -152,7 +152,7 @@ namespace SolreTec.RocketGame.Test
         
         public List<TestDeviceInfo> LoadTokens()
         {
-            string pathToTokens = Path.Combine(TestCfg.Path, "tokens.txt");
+            string pathToTokens = System.IO.Path.Combine(TestCfg.Path, "tokens.txt");
 
             List<TestDeviceInfo> tokens = new List<TestDeviceInfo>();
             
@@ -186,7 +186,7 @@ namespace SolreTec.RocketGame.Test
 
         public List<TestDeviceInfo> LoadTokenFromJson()
         {
-            string pathToLogs = Path.Combine(TestCfg.Path, "devices");
+            string pathToLogs = System.IO.Path.Combine(TestCfg.Path, "devices");
             
             List<TestDeviceInfo> tokens = new ();
             if (!Directory.Exists(pathToLogs))
@@ -240,7 +240,7 @@ namespace SolreTec.RocketGame.Test
 
         public static List<TestDeviceInfo> LoadAllManyTokens()
         {
-            string pathToLogs = Path.Combine(TestCfg.Path, "devices");
+            string pathToLogs = System.IO.Path.Combine(TestCfg.Path, "devices");
             
             List<TestDeviceInfo> tokens = new ();
             if (!Directory.Exists(pathToLogs))

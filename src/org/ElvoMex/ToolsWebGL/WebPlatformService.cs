@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 
 namespace org.ElvoMex.ToolsWebGL
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using org.ElvoMex.Core.Model;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using SolreTec.Common.SystemSrc;
 using ZalmeNo.Internal.Proto.Stellar;
 using System;

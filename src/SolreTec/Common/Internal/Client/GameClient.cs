@@ -10,7 +10,7 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using org.ElvoMex.Core.Internal;
 using org.ElvoMex.Tools;
 using org.ElvoMex.Tools.Internal;

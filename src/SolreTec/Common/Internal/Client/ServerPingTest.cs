@@ -1,6 +1,6 @@
 using System;
 using org.ElvoMex.Core.Model;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using org.ElvoMex.Tools.Internal;
 using UniRx;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using org.ElvoMex.Core.FiniteStateMachine;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using SolreTec.RocketGame.Test.Db;
 using ZalmeNo.Internal.Proto.Stellar;
 

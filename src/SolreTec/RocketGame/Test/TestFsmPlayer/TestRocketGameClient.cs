@@ -7,7 +7,7 @@ using log4net;
 using org.ElvoMex.Common.Internal.Proto.Game;
 using org.ElvoMex.Core.FiniteStateMachine;
 using org.ElvoMex.Core.Path;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using org.ElvoMex.Core.Utils.Log;
 using org.ElvoMex.Internal.Transports;
 using org.ElvoMex.Tools;

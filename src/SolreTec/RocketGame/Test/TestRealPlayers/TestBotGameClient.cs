@@ -6,7 +6,7 @@ using Google.Protobuf;
 using ZalmeNo.Internal.Proto.Stellar;
 using UniRx;
 using org.ElvoMex.Core;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using org.ElvoMex.Log.Packages;
 using org.ElvoMex.Tools;
 using org.ElvoMex.Tools.Internal;

@@ -95,7 +95,7 @@ namespace SolreTec.RocketGame.Test.TestRealPlayers
 
         public static List<TestDeviceInfo> LoadAllManyTokens()
         {
-            var testFolder = Path.Combine(TestCfg.Path, "devices");
+            var testFolder = System.IO.Path.Combine(TestCfg.Path, "devices");
             List<TestDeviceInfo> deviceInfos = new();
             if (!Directory.Exists(testFolder))
                 return deviceInfos;
@@ -150,7 +150,7 @@ namespace SolreTec.RocketGame.Test.TestRealPlayers
                 resultIndex = PlayerPrefs.GetInt("TestEnableCount") + 1;
             }
             PlayerPrefs.SetInt("TestEnableCount", resultIndex);
-            TestCfg.PathResult = Path.Combine(TestCfg.Path, "result", $"test_{resultIndex}");
+            TestCfg.PathResult = System.IO.Path.Combine(TestCfg.Path, "result", $"test_{resultIndex}");
             if(!Directory.Exists(TestCfg.PathResult)) 
                 Directory.CreateDirectory(TestCfg.PathResult);
             FileLogger.Init(TimeSpan.FromSeconds(1d));
@@ -259,8 +259,8 @@ namespace SolreTec.RocketGame.Test.TestRealPlayers
             var takeBetSuccess = Get("TakeBetSuccess");
             var takeBetWin = Get("TakeBetWin");
             
-            var eventJackpotWin = Get("EventJackpotWin");
-            var eventGlobalJackpotWin = Get("EventGlobalJackpotWin");
+            var eventJackpotWin = Get("GameEventJackpotSum");
+            var eventGlobalJackpotWin = Get("GameEventJackpotGlobalSum");
 
             // Проценты
             var cancelRate = placeBetSuccess > 0 ? (double)cancelBetSuccess / placeBetSuccess * 100.0 : 0.0;                 // отмена: успех / размещённые

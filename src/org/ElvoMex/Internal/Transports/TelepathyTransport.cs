@@ -7,6 +7,14 @@ namespace org.ElvoMex.Internal.Transports
         private Telepathy.Client _telepathyClient;
         private float _transportUpdateTimer;
 
+        public override void Init(org.ElvoMex.Tools.Internal.TcpConfig config, Action connect, Action disconnect, Action<ArraySegment<byte>> receive)
+        {
+            base.Init(config, connect, disconnect, receive);
+            _telepathyClient?.Disconnect();
+            _telepathyClient = new Telepathy.Client(16 * 1024) { OnConnected = OnConnected, OnData = OnReceiveTelepathy, OnDisconnected = OnDisconnected };
+            Connect();
+        }
+
         public override void Connect()
         {
             _telepathyClient.Connect(Config.Host, Config.Port);

@@ -1,0 +1,7 @@
+namespace org.ElvoMex.Core.Games.Common
+{
+    // Named only by using directives; none of its types is in the repository.
+    internal static class NamespaceAnchor
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace org.ElvoMex.Core
+{
+    // Path, AddOne and AddLoop of MonoBehaviourTool, all driven from Update.
+    public class MonoBehaviourPathEx : MonoBehaviourTool
+    {
+    }
+}

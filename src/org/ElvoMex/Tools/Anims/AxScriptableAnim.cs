@@ -1,0 +1,6 @@
+namespace org.ElvoMex.Tools.Anims
+{
+    public class AxScriptableAnim : AnimCore.AxAnim
+    {
+    }
+}
