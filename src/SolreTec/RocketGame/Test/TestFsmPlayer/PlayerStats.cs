@@ -16,7 +16,7 @@ namespace SolreTec.RocketGame.Test.TestFsmPlayer
             }
         }
 
-        public void AddStat(EPlayerStatsType type, long addCount)
+        public void AddStat(EPlayerStatsType type, long addCount = 1)
         {
             Stats[type] += addCount;
         }

@@ -44,7 +44,7 @@ namespace SolreTec.RocketGame.Test.TestRealPlayers
                 {"MaxPlayerCount", 8},
             });
             _logger = logger;
-            _rocketClient = new RocketGameClient(_model);
+            _rocketClient = new RocketGameClient(_model, null);
             _client = new TestBotGameClient(accountId, token, _rocketClient, _logger);
             _rocketClient.Client = _client;           
             _model.Set("RocketGameClient", _rocketClient);

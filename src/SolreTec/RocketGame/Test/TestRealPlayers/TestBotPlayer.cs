@@ -129,7 +129,7 @@ namespace SolreTec.RocketGame.Test.TestRealPlayers
                     }
                     break;
                 case "Play":
-                    _path = CPath.Create().Wait(UnityEngine.Random.Range(0f, TestCfg.Settings.MaxWaitTake)).Action(() => { _fsm.Invoke("OnDeviceEvent", ECustomInputCode.FirstButton, false);});
+                    _path = CPath.Create().Wait(UnityEngine.Random.Range(0f, TestCfg.Settings.MaxWaitTake)).Action(() => { _fsm.Invoke("OnDeviceEvent", ECustomInputCode.DoubleButton, false);});
                     break;
                 case "Error":
                     _path = CPath.Create().Wait(UnityEngine.Random.Range(0f, 2f)).Action(() => { _fsm.Invoke("OnDeviceEvent", ECustomInputCode.FirstButton, false); });

@@ -17,7 +17,7 @@ namespace org.ElvoMex.Internal.Transports
 
         public override void Connect()
         {
-            _telepathyClient.Connect(Config.Host, Config.Port);
+            _telepathyClient?.Connect(Config.Host, Config.Port);
         }
 
         public override void Update(float time)
@@ -37,7 +37,7 @@ namespace org.ElvoMex.Internal.Transports
 
         public override bool IsConnected()
         {
-            return _telepathyClient.Connected;
+            return _telepathyClient?.Connected == true;
         }
 
         public override void Dispose()

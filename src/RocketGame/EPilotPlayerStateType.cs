@@ -1,0 +1,14 @@
+namespace RocketGame
+{
+    public enum EPilotPlayerStateType
+    {
+        Empty,
+        WaitPlay,
+        Ready,
+        Play,
+        Win,
+        Lose,
+        WinInfo,
+        Jp,
+    }
+}

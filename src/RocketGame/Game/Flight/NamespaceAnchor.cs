@@ -1,0 +1,7 @@
+namespace RocketGame.Game.Flight
+{
+    // Named only by using directives; none of its types is in the repository.
+    internal static class NamespaceAnchor
+    {
+    }
+}

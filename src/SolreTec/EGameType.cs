@@ -1,0 +1,12 @@
+namespace SolreTec
+{
+    public enum EGameType
+    {
+        Unknown,
+        Rocket,
+        FruitsSlot,
+        MiniApps,
+        Mobile,
+        Football,
+    }
+}
