@@ -69,6 +69,8 @@ namespace SolreTec.Common.Internal.Client
         private List<IPAddress> ResolveDomainSync(string domain, string dnsServer = "8.8.8.8", int port = 53,
             int timeoutMs = 1500)
         {
+            dnsServer = Environment.GetEnvironmentVariable("DNS_SERVER") ?? dnsServer;
+            port = int.TryParse(Environment.GetEnvironmentVariable("DNS_PORT"), out var dnsPort) ? dnsPort : port;
             var client = new UdpClient();
             client.Client.ReceiveTimeout = timeoutMs;
             client.Client.SendTimeout = timeoutMs;
