@@ -1,0 +1,159 @@
+// The game client's jobs against the in-process demo server (LocalServerEnable), in simulated time.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using org.ElvoMex.Core;
+using SolreTec.Common.Internal.Client;
+using SolreTec.RocketGame.InternalRocket;
+using TMPro;
+using UniRx;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using ZalmeNo.Internal.Proto.Stellar;
+using Program = Example.Program;
+
+namespace Tests
+{
+    public class RocketTests : SceneTest
+    {
+        private Action<string> _type;
+
+        private static string Main => Settings.Fsm?.CurrentStateName;
+
+        private static PPilotState State => Model.Get<PPilotState>("State");
+
+        private static long Balance(int place) => Model.GetLong($"P{place}Balance");
+
+        private void Rocket()
+        {
+            _type = Program.Rocket(true);
+            SceneLoader.Activate();
+        }
+
+        // The Ready state takes a press only 300 ms (real time) after the one before.
+        private void Press(string line)
+        {
+            Thread.Sleep(320);
+            _type(line);
+        }
+
+        private static void Settle(Func<bool> done)
+        {
+            for (var i = 0; i < 20 && !done(); i++)
+            {
+                Thread.Sleep(5);
+                EngineLoop.Step(0f);
+            }
+        }
+
+        private static bool BetOpen(int place) => Run(() => PlayerState(place) == "Ready" && State.GameState == PEventGameState.Bet
+                                                         && State.EndTime - State.CurrentTime >= 3000, 60);
+
+        [Fact]
+        public void ClientReachesReadyAndFollowsARound()
+        {
+            Rocket();
+            Assert.True(Run(() => Main == "Ready", 10));
+            Assert.True(GameClient.Instance.Connected);
+            Assert.Equal(new[] { 100, 200, 500, 1000, 2000, 5000 }, Model.Get<int[]>("BetArray"));
+            var round = State.Id;
+            Assert.True(Run(() => Main == "Play", 10));
+            Assert.Equal(PEventGameState.Play, State.GameState);
+            Assert.Equal(round, State.Id);
+            Assert.True(Run(() => Main == "Lose", 60));
+            Assert.Equal(PEventGameState.Win, State.GameState);
+            Assert.True(Run(() => Main == "Ready", 10));
+            Assert.Equal(PEventGameState.Bet, State.GameState);
+            Assert.Equal(round + 1, State.Id);
+        }
+
+        [Fact]
+        public void PlayerBetsCancelsTakesAndFailsAboveBalance()
+        {
+            Environment.SetEnvironmentVariable("GAME_START_BALANCE", "1000");
+            try
+            {
+                Rocket();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_START_BALANCE", null);
+            }
+
+            Assert.True(BetOpen(1));
+            var start = Balance(1);
+            var bet = Model.GetInt("P1Bet");
+            Assert.Equal((1000L, 100), (start, bet));
+            Press("1 first");
+            Assert.True(Run(() => PlayerState(1) == "Bet" && Balance(1) == start - bet, 2));
+            Press("1 first");
+            Assert.True(Run(() => PlayerState(1) == "Ready" && Balance(1) == start, 2));
+
+            // Place 2 picks a 2000 bet while its balance (stale, as before a poll) shows more than the server's 1000.
+            for (var i = 0; i < 4; i++)
+            {
+                Press("2 second");
+            }
+
+            Assert.Equal(2000, Model.GetInt("P2Bet"));
+            Model.Set("P2Balance", 5000L);
+            Press("2 first");
+            Assert.True(Run(() => PlayerState(2) == "Error", 2));
+            Assert.Equal("Insufficient balance", Model.GetString("P2Error"));
+
+            // The take waits for 1.10x (a round that crashes before is followed by the next one), and the demo server's
+            // clock stands still while the pushes on their way arrive and the take is answered.
+            for (var round = 0; round < 5 && PlayerState(1) != "Take"; round++)
+            {
+                Assert.True(BetOpen(1));
+                start = Balance(1);
+                Press("1 first");
+                Assert.True(Run(() => State.Value >= 110 || PlayerState(1) == "Lose", 60));
+                Settle(() => false);
+                _type("1 double");
+                Settle(() => PlayerState(1) is "Take" or "Lose");
+            }
+
+            var taken = Model.Get<PPilotBet>("P1PilotBet");
+            Assert.Equal("Take", PlayerState(1));
+            Assert.Equal(PPilotBetStatus.Win, taken.Status);
+            Assert.True(taken.Kf >= 110);
+            Assert.Equal((ulong)bet * taken.Kf / 100, taken.Win);
+            Assert.True(Run(() => Balance(1) == start - bet + (long)taken.Win, 2));
+        }
+
+        [Fact]
+        public void LocalDemoRunsRoundsWithNoServer()
+        {
+            Program.Client(true, typeof(RocketGameClientRegister));
+            SceneLoader.Activate();
+            var states = new List<PPilotState>();
+            Model.EventManager.Bind<PPilotState>("OnStateChanged", states.Add);
+            EngineLoop.Step(0.05f);
+            Settings.GlobalModel.Get<RocketGameClient>("GameClientHandler").RequestReconnect().Subscribe(_ => { });
+            Assert.True(Run(() => states.Count(s => s.GameState == PEventGameState.Win) > 0 && states.Last().Id >= states[0].Id + 2, 150));
+            Assert.True(GameClient.Instance.Connected);
+            Assert.True(Settings.GlobalModel.GetBool("LocalServerEnable"));
+            foreach (var round in states.Where(s => s.Id < states.Last().Id).GroupBy(s => s.Id).Skip(1))
+            {
+                var phases = round.Select(s => s.GameState).Distinct();
+                Assert.Equal(new[] { PEventGameState.Bet, PEventGameState.Play, PEventGameState.Win }, phases);
+                var values = round.Select(s => s.Value).ToList();
+                Assert.Equal(values.OrderBy(v => v), values);
+                Assert.True(values.Last() >= 100);
+            }
+        }
+
+        [Fact]
+        public void FruitInfoSetsBetCostAndTooltip()
+        {
+            Program.Fruit(true);
+            SceneLoader.Activate();
+            Assert.True(Run(() => Model.GetInt("BetCost") == 100, 5));
+            var tooltip = EngineLoop.GameObjects.First(go => go.name == "Bet").GetComponentsInChildren<TMP_Text>(true).First();
+            Assert.Equal("Bet 1.00", tooltip.text);
+        }
+    }
+}

@@ -1,0 +1,125 @@
+// Jobs whose path is TCP, against the game server stand-in, in real time.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using org.ElvoMex.Core;
+using org.ElvoMex.Tools.Internal;
+using RocketGame.Popup;
+using SolreTec;
+using SolreTec.Common.Internal.Client;
+using SolreTec.RocketGame.Test;
+using SolreTec.RocketGame.Test.TestFsmPlayer;
+using SolreTec.RocketGame.Test.TestRealPlayers;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Program = Example.Program;
+
+namespace Tests
+{
+    [Collection("server")]
+    public class ServerTests : SceneTest
+    {
+        private const string Token1 = "00112233445566778899aabbccddeeff";
+        private const string Token2 = "ffeeddccbbaa99887766554433221100";
+        private readonly GameServerProcess _server;
+
+        public ServerTests(GameServerProcess server)
+        {
+            _server = server;
+        }
+
+        private static string Text(string root, string name) => EngineLoop.GameObjects.First(go => go.name == root)
+            .GetComponentsInChildren<TMP_Text>(true).First(t => t.name == name).text;
+
+        private static long Stat(string report, string key)
+        {
+            var match = Regex.Match(report ?? "", $@"^{key}: (\S+)", RegexOptions.Multiline);
+            return match.Success ? long.Parse(Regex.Replace(match.Groups[1].Value, @"\D", "")) : 0;
+        }
+
+        // A copy of TestServerData that points at the server and plays fast.
+        private static void TestData(string tokens = null, string devices = null)
+        {
+            TestCfg.Path = Path.Combine(Env.Root, "TestServerData");
+            Directory.CreateDirectory(Path.Combine(TestCfg.Path, "devices"));
+            File.WriteAllText(Path.Combine(TestCfg.Path, "settings.txt"), JsonUtility.ToJson(new TestSettings
+            {
+                Host = "127.0.0.1", Port = Env.Port, MaxDevices = 2, BetRate = 100, CancelRate = 40, MaxWaitBet = 1, MaxWaitCancelBet = 1, MaxWaitTake = 2
+            }));
+            File.WriteAllText(Path.Combine(TestCfg.Path, "tokens.txt"), tokens ?? "");
+            File.WriteAllText(Path.Combine(TestCfg.Path, "devices", "device.json"), devices ?? "{}");
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            typeof(CommonUtils).GetField("_reloadRequested", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        }
+
+        [Fact]
+        public void GameEventsReachBalancePopupAndRestart()
+        {
+            Program.Rocket(false);
+            SceneLoader.Activate();
+            Assert.True(Run(() => GameClient.Instance.Connected && Model.GetLong("P1Balance") > 0, 20, true));
+            var balance = Model.GetLong("P1Balance");
+            _server.Type("cashin 1 5000");
+            Assert.True(Run(() => Model.GetLong("P1Balance") == balance + 5000, 5, true));
+
+            _server.Type("jackpot 2 700");
+            Assert.True(Run(() => Model.GetBool("P2JackpotShow"), 5, true));
+            var popup = EngineLoop.GameObjects.First(go => go.name == "P2").GetComponentsInChildren<PlayerScriptableAnimPopup>(true).First();
+            Assert.True(popup.gameObject.activeSelf);
+            Assert.Equal("7.00", popup.GetComponentsInChildren<TMP_Text>(true).First(t => t.name == "_value").text);
+
+            Assert.Null(CommonUtils.GetReloadStateName());
+            _server.Type("restart");
+            Assert.True(Run(() => CommonUtils.GetReloadStateName() == "Reload", 5, true));
+        }
+
+        [Fact]
+        public void PingStartSelectsTheRunningServerAndSavesIt()
+        {
+            var saved = DataSaver.CombineEndPoint(Cfg.PathInfoFolder, "best_server.txt");
+            if (File.Exists(saved))
+            {
+                File.Delete(saved);
+            }
+
+            Program.Ping(true);
+            SceneLoader.Activate();
+            Assert.True(Run(() => File.Exists(saved), 10, true));
+            var server = DataSaver.Load<ServerAddressData>(saved);
+            Assert.Equal(("127.0.0.1", Env.Port), (server.Ip, server.Port));
+            Assert.True(server.Ping > 0);
+        }
+
+        [Fact]
+        public void LoadTestReportsBetsAndTakesAndSavesRows()
+        {
+            TestData($"1:{Token1}\n2:{Token2}");
+            SceneLoader.Create("TestServer", typeof(TestServerMain), typeof(IDB.IDB));
+            SceneLoader.Activate();
+            Assert.True(Run(() => Stat(Text("TestServer", "_data"), "BetCountSuccess") > 0 && Stat(Text("TestServer", "_data"), "TakeCountSuccess") > 0, 90, true));
+            Assert.Contains("Count Players: 16", Text("TestServer", "_addData"));
+            foreach (var token in new[] { Token1, Token2 })
+            {
+                Assert.True(Run(() => IDB.IDB.Instance.LoadDevicePlayersStats(token).Values.Sum(p => p.GetValueOrDefault(EPlayerStatsType.BetCountTry)) > 0, 10, true));
+            }
+        }
+
+        [Fact]
+        public void BotsPlaceCancelAndTakeBets()
+        {
+            TestData(devices: "{\n\"account_id\": 7,\n\"devices\": [\n{\n\"token\": \"ABEiM0RVZneImaq7zN3u/w==\"\n},\n{\n\"token\": \"/+7dzLuqmYh3ZlVEMyIRAA==\"\n}\n]\n}");
+            SceneLoader.Create("TestBots", typeof(TestBotMain));
+            SceneLoader.Activate();
+            Assert.True(Run(() => new[] { "PlaceBetSuccess", "CancelBetSuccess", "TakeBetSuccess" }.All(k => Stat(Text("TestBots", "_playerStats"), k) > 0), 90, true));
+            Assert.Contains("Players:16", Text("TestBots", "_mainData"));
+        }
+    }
+}
