@@ -33,6 +33,7 @@ namespace SolreTec.Common.Internal.Client
                 {
                     Restart = new PGameEventRestart(),
                 });
+            Model.Set("RTP", rtp);
             Model.Set("ValueFormat",valueFormat);
             
             GameUtils.UpdateLang(lang);
@@ -82,7 +83,7 @@ namespace SolreTec.Common.Internal.Client
         
         protected void UpdateReferrer(ulong referrerId)
         {
-            GlobalModel.Set(("HomePlayReferrerId"),(long)referrerId);
+            GlobalModel.Set(("ReferrerId"),(long)referrerId);
         }
 
         protected void UpdateBalance(Google.Protobuf.Collections.RepeatedField<PBalance> balances)
