@@ -41,6 +41,7 @@ using TMPro;
 using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using ZalmeNo.Internal.Proto.Stellar;
 
 namespace Example
@@ -66,6 +67,8 @@ namespace Example
             {
                 case "rocket":
                     typed = Rocket(local);
+                    inspect = () => "Rocket images " + string.Join(" ", EngineLoop.GameObjects.Single(go => go.name == "Rocket")
+                        .GetComponentsInChildren<Image>(true).Select(image => image.enabled && image.sprite ? image.sprite.name : "-"));
                     break;
                 case "fruit":
                     Fruit(local);
@@ -130,12 +133,27 @@ namespace Example
         {
             Client(local, typeof(RocketGameClientRegister), typeof(WebPlatformService));
             var devices = SceneLoader.Create("Game", typeof(RocketGameMain), typeof(RocketGameUpdater), typeof(BotsEvents),
-                typeof(RocketRestartEventController), typeof(PlayerDevicesController), typeof(DisplayActivating), typeof(DisplayBinder));
+                typeof(RocketRestartEventController), typeof(PlayerDevicesController), typeof(DisplayActivating), typeof(DisplayBinder),
+                typeof(UFODropEventController));
             SceneLoader.Create("Canvas", typeof(CrossSceneCanvas));
             SceneLoader.Create("MainKf", typeof(MainKf), typeof(StateViewBinder), typeof(RocketJpSpaceEnabler));
-            SceneLoader.Create("Messages", typeof(GameMessages), typeof(TextRectAutoSizer), typeof(TextAutoSizer), typeof(TextAutoSizerGroupSync));
-            SceneLoader.Create("Rocket", typeof(RocketSkinBuilder), typeof(TransformCopier), typeof(AxAnimBlendLocalPosDelay));
-            var hidden = new List<GameObject> { SceneLoader.Create("UFODrop", typeof(UFODrop)) };
+            SceneLoader.Create("Messages", typeof(GameMessages), typeof(TextRectAutoSizer), typeof(TextAutoSizer), typeof(TextAutoSizerGroupSync),
+                typeof(AxAnimBlendLocalPosDelay));
+            var rocket = SceneLoader.Create("Rocket", typeof(RocketSkinBuilder), typeof(TransformCopier), typeof(AxAnimBlendLocalPosDelay));
+            var types = Enum.GetValues<ComponentType>();
+            var skins = SceneLoader.Blank<RocketComponentsData>("RocketComponentsData");
+            SceneLoader.Set(skins, "_elements", types.Select(type => new RocketComponentsData.ElementSkins
+                { Type = type, Sprites = Enumerable.Range(0, 4).Select(i => SceneLoader.Blank<Sprite>($"{type}{i}")).ToArray() }).ToList());
+            SceneLoader.Set(rocket.GetComponent<RocketSkinBuilder>(), "_skinComponentsData", skins);
+            SceneLoader.Set(rocket.GetComponent<RocketSkinBuilder>(), "_rocketElements", types.Select(type =>
+            {
+                var image = SceneLoader.Create(type.ToString(), typeof(Image));
+                image.transform.SetParent(rocket.transform, false);
+                return new RocketElements { Type = type, Images = new[] { image.GetComponent<Image>() } };
+            }).ToList());
+            var ufo = SceneLoader.Create("UFODrop", typeof(UFODrop));
+            SceneLoader.Set(devices.GetComponent<UFODropEventController>(), "_ufoDrop", ufo.GetComponent<UFODrop>());
+            var hidden = new List<GameObject> { ufo };
             var players = new List<PlayerMain>();
             for (var place = 1; place <= 8; place++)
             {

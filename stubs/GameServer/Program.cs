@@ -20,7 +20,7 @@ namespace GameServer
     public static class Program
     {
         private const int CompressionFromSize = 1000;
-        private const string Usage = "commands: cashin <place> <amount> | cashout <place> [amount] | jackpot <place> <amount> | restart";
+        private const string Usage = "commands: cashin <place> <amount> | cashout <place> [amount] | jackpot <place> <amount> | restart | ufo <place> <amount> [<place> <amount>...]";
 
         private static readonly LocalGame Game = new LocalGame();
         private static readonly List<Connection> Connections = new List<Connection>();
@@ -165,6 +165,24 @@ namespace GameServer
 
                 try
                 {
+                    if (words[0] == "ufo")
+                    {
+                        var jackpot = new PPilotEventCommunityJackpot();
+                        for (var i = 1; i < words.Length; i += 2)
+                        {
+                            jackpot.Jackpots.Add(new PEventCommunityJackpot { Place = uint.Parse(words[i]), Amount = long.Parse(words[i + 1]) });
+                        }
+
+                        jackpot.TotalWin = jackpot.Jackpots.Sum(j => j.Amount);
+                        lock (Game)
+                        {
+                            Game.Event(jackpot);
+                        }
+
+                        Console.WriteLine($"event sent: {line}");
+                        continue;
+                    }
+
                     var ev = words[0] switch
                     {
                         "cashin" => new PGameEvent { Balance = new PGameEventBalance { Place = uint.Parse(words[1]), Amount = long.Parse(words[2]) } },

@@ -10,6 +10,8 @@ namespace UnityEngine
 {
     internal static class Serialized
     {
+        internal static readonly HashSet<GameObject> Placeholders = new HashSet<GameObject>();
+
         internal static IEnumerable<FieldInfo> Fields(Type type)
         {
             for (var t = type; t != null && t != typeof(object); t = t.BaseType)
@@ -78,6 +80,7 @@ namespace UnityEngine
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 var go = new GameObject(name, true, true);
+                Placeholders.Add(go);
                 go.transform.SetParent(owner.transform, false);
                 var component = type == typeof(GameObject) ? null : go.AddComponent(type);
                 if (component != null)

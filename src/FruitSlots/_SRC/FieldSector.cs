@@ -39,6 +39,7 @@ namespace FruitSlots._SRC
         {
             _material = new Material(_bgGlow.material);
             _bgGlow.material = _material;
+            _targetScale = icon.transform.localScale;
         }
 
         public void SetHighlight(bool value)

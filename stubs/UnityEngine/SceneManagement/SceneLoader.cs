@@ -23,7 +23,7 @@ namespace UnityEngine.SceneManagement
             return go;
         }
 
-        // Sets a serialized value, as the scene file would.
+        // Sets a serialized value, as the scene file would (a blank placeholder it replaces goes).
         public static void Set(Object target, string field, object value)
         {
             for (var type = target.GetType(); type != null; type = type.BaseType)
@@ -32,12 +32,25 @@ namespace UnityEngine.SceneManagement
                                                 | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
                 if (info != null)
                 {
+                    if (info.GetValue(target) is Component placeholder && Serialized.Placeholders.Remove(placeholder.gameObject))
+                    {
+                        Object.Destroy(placeholder.gameObject);
+                    }
+
                     info.SetValue(target, value);
                     return;
                 }
             }
 
             throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        // A blank placeholder asset (art or data the scene would reference).
+        public static T Blank<T>(string name) where T : Object
+        {
+            var blank = (T)Activator.CreateInstance(typeof(T), true);
+            blank.name = name;
+            return blank;
         }
 
         // Wakes every object created since the last call (Awake, OnEnable), as a scene does once loaded.

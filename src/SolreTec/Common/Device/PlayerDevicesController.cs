@@ -23,6 +23,7 @@ namespace SolreTec.Common.Device
             };
 
             Model.Set(index.Field("Device"), device);
+            Model.Set(index.Field("Anchor"), player.transform);
             foreach (var subscriber in player.GetComponentsInChildren<IPlayerDeviceSubscriber>(true))
             {
                 subscriber.PlayerDeviceUpdate(device);
@@ -30,6 +31,11 @@ namespace SolreTec.Common.Device
 
             _active.Add(index);
             _active.Sort();
+            for (var i = 0; i < _active.Count; i++)
+            {
+                _players.Find(p => p.Index == _active[i]).SetBorderSettings(_active.Count, i);
+            }
+
             Model.Set("ActivePlayerIndexes", new List<int>(_active));
             Model.Set("PlayersCount", _active.Count);
         }

@@ -1,12 +1,25 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
+using org.ElvoMex.Core;
 using UnityEngine.UI;
+using ZalmeNo.Internal.Proto.Stellar;
 
 namespace SolreTec.RocketGame.Skin
 {
-    public abstract class ARocketSkinBuilder : MonoBehaviour
+    public abstract class ARocketSkinBuilder : Binder
     {
+        protected override void BindOnStart()
+        {
+            base.BindOnStart();
+            AutoBind("UpdateRocketSkin", OnUpdateRocketSkin);
+        }
+
+        private void OnUpdateRocketSkin()
+        {
+            Initialize();
+            UpdateSkin(Model.Get<PPilotCustomSkin>("RocketCustomSkin")?.RocketElements);
+        }
+
         public abstract void Initialize();
         public abstract void UpdateSkin(IList<int> skinParams);
         public abstract void SetSpeed(float speed);
@@ -24,9 +37,12 @@ namespace SolreTec.RocketGame.Skin
     {
         Body,
         Nose,
-        Wings,
+        Decal,
+        Flag,
+        Logo,
         Window,
-        Engine,
+        LeftWing,
+        RightWing,
     }
 
     [Serializable]

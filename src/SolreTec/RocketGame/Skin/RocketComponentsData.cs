@@ -8,7 +8,7 @@ namespace SolreTec.RocketGame.Skin
     public class RocketComponentsData : ScriptableObject
     {
         [Serializable]
-        private class ElementSkins
+        public class ElementSkins
         {
             public ComponentType Type;
             public Sprite[] Sprites;

@@ -11,6 +11,7 @@ namespace SolreTec.Common.Internal.LocalServer
         private const int TickMs = 200;
         private const long BetMs = 6000;
         private const long WinMs = 3000;
+        private const long TurboMs = 1000;
         private const int Places = 8;
         private const string Currency = "EUR";
         private static readonly uint[] Bets = { 100, 200, 500, 1000, 2000, 5000 };
@@ -28,6 +29,10 @@ namespace SolreTec.Common.Internal.LocalServer
 
         private readonly long _startBalance =
             long.TryParse(Environment.GetEnvironmentVariable("GAME_START_BALANCE"), out var balance) ? balance : 100000;
+        private readonly string[] _messages = (Environment.GetEnvironmentVariable("GAME_MESSAGES") ?? "").Split('|', StringSplitOptions.RemoveEmptyEntries);
+        private readonly PPilotCustomSkin _skin = Environment.GetEnvironmentVariable("GAME_ROCKET_SKIN") is string skin
+            ? new PPilotCustomSkin { RocketElements = { skin.Split(',').Select(int.Parse) } }
+            : null;
         private readonly Random _random = new Random();
         private readonly Dictionary<ByteString, long[]> _wallets = new Dictionary<ByteString, long[]>();
         private readonly HashSet<ByteString> _subscribed = new HashSet<ByteString>();
@@ -126,12 +131,30 @@ namespace SolreTec.Common.Internal.LocalServer
             }
         }
 
+        public void Event(PPilotEventCommunityJackpot jackpot)
+        {
+            foreach (var token in _subscribed)
+            {
+                var e = jackpot.Clone();
+                foreach (var place in e.Jackpots)
+                {
+                    place.Token = token;
+                    Wallet(token)[place.Place] += place.Amount;
+                }
+
+                var res = Push(token);
+                res.Pilot.Event = new PPilotEvent { CommunityJackpot = e };
+                OnPush?.Invoke(token, res);
+            }
+        }
+
         private void StartRound()
         {
             _bets.Clear();
             _state.Id++;
             _state.UniqueId = (ulong)_now;
             _state.GameState = PEventGameState.Bet;
+            _state.IsTurbo = false;
             _state.Value = 100;
             _state.Tick = 0;
             _state.StartTime = _now;
@@ -154,8 +177,19 @@ namespace SolreTec.Common.Internal.LocalServer
             {
                 var t = (_now - _state.StartTime) / 1000.0;
                 _state.Tick++;
-                _state.Value = Math.Min(_crash, (ulong)(100 + 2.5 * t * t));
-                if (_state.Value >= _crash)
+                if (!_state.IsTurbo && _bets.All(b => b.Value.Status != PPilotBetStatus.Accept))
+                {
+                    _state.IsTurbo = true;
+                    _state.Value = _crash;
+                    _state.EndTime = _now + TurboMs;
+                }
+
+                if (!_state.IsTurbo)
+                {
+                    _state.Value = Math.Min(_crash, (ulong)(100 + 2.5 * t * t));
+                }
+
+                if (_state.IsTurbo ? _now >= _state.EndTime : _state.Value >= _crash)
                 {
                     Crash();
                 }
@@ -187,7 +221,7 @@ namespace SolreTec.Common.Internal.LocalServer
                 _history.RemoveAt(20);
             }
 
-            OnRound?.Invoke($"round {_state.Id}: crash at {_state.Value / 100.0:0.00}x, bets {_bets.Count(b => b.Value.Status != PPilotBetStatus.Cancel)}, " +
+            OnRound?.Invoke($"round {_state.Id}: crash at {_state.Value / 100.0:0.00}x{(_state.IsTurbo ? " (turbo)" : "")}, bets {_bets.Count(b => b.Value.Status != PPilotBetStatus.Cancel)}, " +
                             $"won {_bets.Count(b => b.Value.Status == PPilotBetStatus.Win)}");
         }
 
@@ -207,7 +241,8 @@ namespace SolreTec.Common.Internal.LocalServer
             var res = new PPilotGameResponse { Trx = req.Trx, Status = PPilotStatus.Ok };
             if (req.Info != null)
             {
-                res.Info = new PPilotInfo { Bets = { Bets }, DefaultBet = Bets[0], StateName = "demo", Language = "en", Online = (uint)_subscribed.Count };
+                res.Info = new PPilotInfo { Bets = { Bets }, DefaultBet = Bets[0], StateName = "demo", Language = "en", Online = (uint)_subscribed.Count,
+                    Message = { _messages }, CustomSkin = _skin?.Clone() };
                 res.History.Add(_history);
                 res.Bots.Add(_bets.Where(b => b.Value.Status != PPilotBetStatus.Cancel).Select(Bot));
             }
