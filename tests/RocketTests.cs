@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using FruitSlots._SRC;
 using org.ElvoMex.Core;
 using SolreTec.Common.Internal.Client;
 using SolreTec.RocketGame.InternalRocket;
@@ -10,6 +11,7 @@ using TMPro;
 using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using ZalmeNo.Internal.Proto.Stellar;
 using Program = Example.Program;
@@ -25,6 +27,9 @@ namespace Tests
         private static PPilotState State => Model.Get<PPilotState>("State");
 
         private static long Balance(int place) => Model.GetLong($"P{place}Balance");
+
+        private static GameObject Child(string parent, string name) =>
+            EngineLoop.GameObjects.Single(go => go.name == name && go.transform.parent?.gameObject.name == parent);
 
         private void Rocket()
         {
@@ -62,6 +67,10 @@ namespace Tests
             Assert.True(Run(() => Main == "Play", 10));
             Assert.Equal(PEventGameState.Play, State.GameState);
             Assert.Equal(round, State.Id);
+
+            // No bet is open: the round flies to its crash in turbo.
+            Assert.True(Run(() => Main == "PlayTurbo", 2));
+            Assert.True(State.IsTurbo);
             Assert.True(Run(() => Main == "Lose", 60));
             Assert.Equal(PEventGameState.Win, State.GameState);
             Assert.True(Run(() => Main == "Ready", 10));
@@ -122,6 +131,38 @@ namespace Tests
             Assert.True(taken.Kf >= 110);
             Assert.Equal((ulong)bet * taken.Kf / 100, taken.Win);
             Assert.True(Run(() => Balance(1) == start - bet + (long)taken.Win, 2));
+
+            // The only bet is taken: the round turns turbo.
+            Assert.True(Run(() => Main == "PlayTurbo", 2));
+        }
+
+        [Fact]
+        public void ScreenShowsInfoMessagesSkinAndPlaceBorders()
+        {
+            Environment.SetEnvironmentVariable("GAME_MESSAGES", "Welcome|Good luck");
+            Environment.SetEnvironmentVariable("GAME_ROCKET_SKIN", "1,2,-1,0,3,1,2,2");
+            try
+            {
+                Rocket();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_MESSAGES", null);
+                Environment.SetEnvironmentVariable("GAME_ROCKET_SKIN", null);
+            }
+
+            Assert.True(Run(() => Main == "Ready", 10));
+            Image Skin(string type) => Child("Rocket", type).GetComponent<Image>();
+            Assert.Equal(new[] { "Body1", "Nose2", "Flag0", "RightWing2" }, new[] { "Body", "Nose", "Flag", "RightWing" }.Select(t => Skin(t).sprite.name));
+            Assert.False(Skin("Decal").enabled);
+
+            // Eight places connected: the outer borders of the row go, the others narrow to 5/8.
+            Assert.Equal((false, true, false), (Child("P1", "_borderLeft").activeSelf, Child("P1", "_borderRight").activeSelf, Child("P8", "_borderRight").activeSelf));
+            Assert.Equal(12.2f * 5 / 8, ((RectTransform)Child("P4", "_borderLeft").transform).rect.size.x, 3);
+
+            bool Shows(string message) => EngineLoop.GameObjects.First(go => go.name == "Messages").GetComponentsInChildren<TMP_Text>(true).Any(t => t.text == message);
+            Assert.True(Run(() => Shows("Welcome"), 40));
+            Assert.True(Run(() => Shows("Good luck"), 40));
         }
 
         [Fact]
@@ -147,13 +188,17 @@ namespace Tests
         }
 
         [Fact]
-        public void FruitInfoSetsBetCostAndTooltip()
+        public void FruitInfoSetsBetCostAndTooltipAndFieldKeepsIconScale()
         {
             Program.Fruit(true);
             SceneLoader.Activate();
             Assert.True(Run(() => Model.GetInt("BetCost") == 100, 5));
             var tooltip = EngineLoop.GameObjects.First(go => go.name == "Bet").GetComponentsInChildren<TMP_Text>(true).First();
             Assert.Equal("Bet 1.00", tooltip.text);
+
+            EngineLoop.GameObjects.First(go => go.name == "Field").GetComponent<FieldSector>().ResetThis();
+            Run(() => false, 0.5f);
+            Assert.Equal(new Vector3(1f, 1f, 1f), Child("Field", "icon").transform.localScale);
         }
     }
 }

@@ -2,12 +2,10 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using org.ElvoMex.Core;
 using org.ElvoMex.Tools.Internal;
 using RocketGame.Popup;
-using SolreTec;
 using SolreTec.Common.Internal.Client;
 using SolreTec.RocketGame.Test;
 using SolreTec.RocketGame.Test.TestFsmPlayer;
@@ -54,14 +52,8 @@ namespace Tests
             File.WriteAllText(Path.Combine(TestCfg.Path, "devices", "device.json"), devices ?? "{}");
         }
 
-        public override void Dispose()
-        {
-            base.Dispose();
-            typeof(CommonUtils).GetField("_reloadRequested", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        }
-
         [Fact]
-        public void GameEventsReachBalancePopupAndRestart()
+        public void GameEventsReachBalancePopupUfoAndRestart()
         {
             Program.Rocket(false);
             SceneLoader.Activate();
@@ -76,9 +68,31 @@ namespace Tests
             Assert.True(popup.gameObject.activeSelf);
             Assert.Equal("7.00", popup.GetComponentsInChildren<TMP_Text>(true).First(t => t.name == "_value").text);
 
-            Assert.Null(CommonUtils.GetReloadStateName());
+            // The community jackpot of places 2 and 5: the UFO shows the total, then "+amount" over each place.
+            _server.Type("ufo 2 500 5 300");
+            var drop = new HashSet<string>();
+            Assert.True(Run(() =>
+            {
+                drop.UnionWith(EngineLoop.GameObjects.First(go => go.name == "UFODrop").GetComponentsInChildren<TMP_Text>(true).Select(t => t.text));
+                return drop.IsSupersetOf(new[] { "8.00", "+5.00", "+3.00" });
+            }, 15, true));
+
+            // After a restart the round ends, then the main FSM starts over from Init and applies the game info again.
+            var infos = 0;
+            Model.EventManager.Bind("OnInfoAppliedChanged", () => infos++);
+            var states = new List<string>();
             _server.Type("restart");
-            Assert.True(Run(() => CommonUtils.GetReloadStateName() == "Reload", 5, true));
+            Assert.True(Run(() =>
+            {
+                if (Settings.Fsm.CurrentStateName != states.LastOrDefault())
+                {
+                    states.Add(Settings.Fsm.CurrentStateName);
+                }
+
+                return states.Count >= 2 && states[^1] == "Init";
+            }, 30, true));
+            Assert.Equal("Lose", states[^2]);
+            Assert.True(Run(() => Settings.Fsm.CurrentStateName == "Ready" && infos == 1, 10, true));
         }
 
         [Fact]

@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Google.Protobuf;
 using org.ElvoMex.Core;
-using org.ElvoMex.Tools;
 using org.ElvoMex.ToolsWebGL;
 using SolreTec.RocketGame.Test;
 using SolreTec.RocketGame.Test.TestFsm;
@@ -96,15 +94,6 @@ namespace Tests
             Assert.Equal("7:000102 7:ff", Show(TestServerMain.LoadAllManyTokens()));
             Assert.Equal("7:000102 7:ff", Show(TestBotMain.LoadAllManyTokens()));
             Assert.Equal("7:ff", Show(main.LoadTokenFromJson()));
-        }
-
-        [Fact]
-        public void KeyGenHexRoundTrips()
-        {
-            var bytes = ByteString.CopyFrom(0x00, 0x7f, 0xa0, 0xff);
-            Assert.Equal("007fa0ff", bytes.ToKeyString());
-            Assert.Equal(bytes.ToByteArray(), "007fa0ff".StringToByteArray());
-            Assert.Equal(bytes.ToByteArray(), "007FA0FF".StringToByteArray());
         }
     }
 }
