@@ -77,7 +77,8 @@ namespace Tests
                 return drop.IsSupersetOf(new[] { "8.00", "+5.00", "+3.00" });
             }, 15, true));
 
-            // After a restart the round ends, then the main FSM starts over from Init and applies the game info again.
+            // After a restart the round ends (bets the load tests left open may keep it in Play up to its crash), then the main
+            // FSM starts over from Init and applies the game info again.
             var infos = 0;
             Model.EventManager.Bind("OnInfoAppliedChanged", () => infos++);
             var states = new List<string>();
@@ -90,7 +91,7 @@ namespace Tests
                 }
 
                 return states.Count >= 2 && states[^1] == "Init";
-            }, 30, true));
+            }, 60, true), string.Join(" ", states));
             Assert.Equal("Lose", states[^2]);
             Assert.True(Run(() => Settings.Fsm.CurrentStateName == "Ready" && infos == 1, 10, true));
         }
