@@ -14,6 +14,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using ZalmeNo.Internal.Proto.Stellar;
 using Program = Example.Program;
 
 namespace Tests
@@ -69,13 +70,15 @@ namespace Tests
             Assert.Equal("7.00", popup.GetComponentsInChildren<TMP_Text>(true).First(t => t.name == "_value").text);
 
             // The community jackpot of places 2 and 5: the UFO shows the total, then "+amount" over each place.
+            var events = new List<string>();
+            Model.EventManager.Bind<PGameEvent>("OnGameEvent", ev => events.Add(ev.ToString()));
             _server.Type("ufo 2 500 5 300");
             var drop = new HashSet<string>();
             Assert.True(Run(() =>
             {
                 drop.UnionWith(EngineLoop.GameObjects.First(go => go.name == "UFODrop").GetComponentsInChildren<TMP_Text>(true).Select(t => t.text));
                 return drop.IsSupersetOf(new[] { "8.00", "+5.00", "+3.00" });
-            }, 15, true));
+            }, 15, true), $"UFO texts: {string.Join(" ", drop)}; OnGameEvent: {string.Join(" ", events)}; state: {Model.Get<PPilotState>("State")}");
 
             // After a restart the round ends (bets the load tests left open may keep it in Play up to its crash), then the main
             // FSM starts over from Init and applies the game info again.

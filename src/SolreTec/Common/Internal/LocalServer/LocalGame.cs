@@ -143,7 +143,7 @@ namespace SolreTec.Common.Internal.LocalServer
                 }
 
                 var res = Push(token);
-                res.Pilot.Event = new PPilotEvent { CommunityJackpot = e };
+                res.Pilot = new PPilotGameResponse { Status = PPilotStatus.Ok, Event = new PPilotEvent { CommunityJackpot = e } };
                 OnPush?.Invoke(token, res);
             }
         }
