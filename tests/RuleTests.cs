@@ -2,6 +2,7 @@
 // player FSM's error answers.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -203,8 +204,9 @@ namespace Tests
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var received = new List<string>();
+            var disconnects = 0;
             var transport = new NativeTcpTransport();
-            transport.Init(new TcpConfig { Host = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port }, () => { }, () => { },
+            transport.Init(new TcpConfig { Host = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port }, () => { }, () => disconnects++,
                 data => { lock (received) received.Add(Encoding.ASCII.GetString(data)); });
             using var server = listener.AcceptTcpClient();
             listener.Stop();
@@ -229,8 +231,21 @@ namespace Tests
                 read += stream.Read(sent, read, sent.Length - read);
             }
 
-            transport.Dispose();
             Assert.Equal(Frame("ping"), sent);
+
+            // Disconnecting does not wait out the reader, and a reconnect that fails after it reports no lost connection.
+            var clock = Stopwatch.StartNew();
+            transport.Disconnect();
+            Assert.True(clock.ElapsedMilliseconds < 1000, $"Disconnect took {clock.ElapsedMilliseconds} ms");
+            transport.Connect();
+            for (var frame = 0; frame < 20; frame++)
+            {
+                Thread.Sleep(20);
+                transport.Update(0.02f);
+            }
+
+            transport.Dispose();
+            Assert.Equal(0, disconnects);
         }
 
         [Fact]

@@ -1,7 +1,11 @@
 // Jobs whose path is TCP, against the game server stand-in, in real time.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Text.RegularExpressions;
 using org.ElvoMex.Core;
 using org.ElvoMex.Tools.Internal;
@@ -11,6 +15,7 @@ using SolreTec.RocketGame.Test;
 using SolreTec.RocketGame.Test.TestFsmPlayer;
 using SolreTec.RocketGame.Test.TestRealPlayers;
 using TMPro;
+using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -114,6 +119,18 @@ namespace Tests
             var server = DataSaver.Load<ServerAddressData>(saved);
             Assert.Equal(("127.0.0.1", Env.Port), (server.Ip, server.Port));
             Assert.True(server.Ping > 0);
+
+            // A DNS server that never answers leaves a numeric address as it is.
+            using var silentDns = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            Environment.SetEnvironmentVariable("DNS_PORT", ((IPEndPoint)silentDns.Client.LocalEndPoint).Port.ToString());
+            var selected = new List<ServerAddressData>();
+            using var done = new ManualResetEventSlim();
+            new IpResolveGetter().SelectIps(new List<ServerDataConnection> { new ServerDataConnection("127.0.0.1", tcpPort: Env.Port) },
+                new List<ServerAddressData>()).Subscribe(list => { selected = list; done.Set(); });
+            var answered = done.Wait(5000);
+            Environment.SetEnvironmentVariable("DNS_PORT", Env.DnsPort.ToString());
+            Assert.True(answered);
+            Assert.Equal("127.0.0.1", Assert.Single(selected).Ip);
         }
 
         [Fact]

@@ -54,6 +54,8 @@ namespace Tests
             SceneLoader.Activate();
             IDB.IDB.Instance.Init();
             await IDB.IDB.Instance.SaveDevicePlayersStatsAsync("ab01", 42, saved).WaitAsync(TimeSpan.FromSeconds(5));
+            _ = IDB.IDB.Instance.FlushAsync();
+            await IDB.IDB.Instance.SaveDevicePlayersStatsAsync("ab01", 42, saved).WaitAsync(TimeSpan.FromSeconds(5));
             EngineLoop.Quit();
 
             SceneLoader.Create("Db", typeof(IDB.IDB));
@@ -76,6 +78,8 @@ namespace Tests
             EngineLoop.Step(0.05f);
             Assert.Equal(PlatformType.PC, WebPlatformService.Instance.CurrentPlatform);
             Assert.Equal(new[] { false }, changed);
+            Assert.Equal(new Vector2Int(Screen.width, Screen.height), WebPlatformService.Instance.GetScreenSize());
+            Assert.Equal((float)Screen.width / Screen.height, WebPlatformService.Instance.GetAspectRatio());
         }
 
         [Fact]

@@ -48,6 +48,7 @@ namespace IDB
 
         private readonly ConcurrentQueue<WriteJob> _queue = new ConcurrentQueue<WriteJob>();
         private readonly AutoResetEvent _evt = new AutoResetEvent(false);
+        private readonly object _connLock = new object();
 
         private sealed class WriteJob
         {
@@ -209,8 +210,8 @@ namespace IDB
 
                 if (batch.Count == 0) continue;
 
+                Monitor.Enter(_connLock);
                 SqliteTransaction tx = _conn.BeginTransaction();
-                bool flushed = false;
                 try
                 {
                     for (int j = 0; j < batch.Count; j++)
@@ -220,9 +221,10 @@ namespace IDB
                         if (job.Map == null && job.Tcs != null)
                         {   // flush
                             tx.Commit();
-                            job.Tcs.TrySetResult(true);
-                            flushed = true;
-                            break;
+                            for (int k = 0; k <= j; k++) batch[k].Tcs?.TrySetResult(true);
+                            tx.Dispose();
+                            tx = _conn.BeginTransaction();
+                            continue;
                         }
 
                         var map = job.Map;
@@ -247,14 +249,15 @@ namespace IDB
 
                             _upsertCmd.ExecuteNonQuery();
                         }
-
-                        if (job.Tcs != null) job.Tcs.TrySetResult(true);
                     }
 
-                    if (!flushed) tx.Commit();
+                    tx.Commit();
+                    foreach (var job in batch)
+                        if (job.Tcs != null) job.Tcs.TrySetResult(true);
                 }
                 catch (Exception ex)
                 {
+                    Debug.LogError(ex);
                     foreach (var job in batch)
                         if (job.Tcs != null) job.Tcs.TrySetException(ex);
                     try { tx.Rollback(); } catch { }
@@ -262,6 +265,7 @@ namespace IDB
                 finally
                 {
                     tx?.Dispose();
+                    Monitor.Exit(_connLock);
                 }
             }
         }
@@ -273,6 +277,7 @@ namespace IDB
             var map = new Dictionary<int, Dictionary<EPlayerStatsType, long>>();
             if (string.IsNullOrEmpty(deviceToken)) return InitEmpty(map);
 
+            lock (_connLock)
             using (var cmd = _conn.CreateCommand())
             {
                 var colsSql = string.Join(",", _statCols.Select(n => "\"" + n + "\""));

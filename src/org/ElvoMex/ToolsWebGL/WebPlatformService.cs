@@ -109,7 +109,7 @@ namespace org.ElvoMex.ToolsWebGL
         /// <summary>
         /// Detailed device information.
         /// </summary>
-        public DetailedDeviceInfo DeviceDetails { get; private set; } = new DetailedDeviceInfo();
+        public DetailedDeviceInfo DeviceDetails { get; private set; }
 
         /// <summary>
         /// Check if current platform is mobile.

@@ -88,6 +88,10 @@ namespace SolreTec.Common.Internal.Client
 
                 return ParseResponse(response).ToList();
             }
+            catch (SocketException)
+            {
+                return new List<IPAddress>();
+            }
             finally
             {
                 client.Close();

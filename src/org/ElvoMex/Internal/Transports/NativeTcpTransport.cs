@@ -398,7 +398,7 @@ namespace org.ElvoMex.Internal.Transports
             }
             finally
             {
-                if (!_disposed && !_userDisconnected && _shouldBeConnected)
+                if (!_disposed && !_userDisconnected && _shouldBeConnected && _readerThread == Thread.CurrentThread)
                 {
                     HandleConnectionLost();
                 }
@@ -433,8 +433,11 @@ namespace org.ElvoMex.Internal.Transports
 
         private void CloseConnection()
         {
+            Thread readerThread;
             lock (_clientLock)
             {
+                readerThread = _readerThread;
+                _readerThread = null;
                 try
                 {
                     _stream?.Close();
@@ -444,18 +447,17 @@ namespace org.ElvoMex.Internal.Transports
                     _client?.Close();
                     _client?.Dispose();
                     _client = null;
-
-                    if (_readerThread != null && _readerThread.IsAlive)
-                    {
-                        if (_readerThread != Thread.CurrentThread)
-                        {
-                            _readerThread.Join(THREAD_JOIN_TIMEOUT_MS);
-                        }
-                        _readerThread = null;
-                    }
                 }
                 catch (Exception)
                 {
+                }
+            }
+
+            if (readerThread != null && readerThread.IsAlive)
+            {
+                if (readerThread != Thread.CurrentThread)
+                {
+                    readerThread.Join(THREAD_JOIN_TIMEOUT_MS);
                 }
             }
         }
