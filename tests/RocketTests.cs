@@ -5,6 +5,10 @@ using System.Linq;
 using System.Threading;
 using FruitSlots._SRC;
 using org.ElvoMex.Core;
+using RocketGame;
+using RocketGame.Displays;
+using RocketGame.PilotCommon.UI;
+using RocketGame.UI.Players;
 using SolreTec.Common.Internal.Client;
 using SolreTec.RocketGame.InternalRocket;
 using TMPro;
@@ -14,6 +18,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using ZalmeNo.Internal.Proto.Stellar;
+using ConsoleDevice = Example.ConsoleDevice;
 using Program = Example.Program;
 
 namespace Tests
@@ -163,6 +168,60 @@ namespace Tests
             bool Shows(string message) => EngineLoop.GameObjects.First(go => go.name == "Messages").GetComponentsInChildren<TMP_Text>(true).Any(t => t.text == message);
             Assert.True(Run(() => Shows("Welcome"), 40));
             Assert.True(Run(() => Shows("Good luck"), 40));
+
+            // A long message stays narrowed under a larger group maximum.
+            var sizer = EngineLoop.GameObjects.First(go => go.name == "Messages").GetComponent<TextAutoSizer>();
+            SceneLoader.Set(sizer, "_fontSize", 40f);
+            SceneLoader.Set(sizer, "_symbolSize", 10f);
+            sizer.SetText("Twenty letters here!");
+            sizer.SetMaxSize(30f);
+            Assert.Equal(20f, sizer.PreferredSize);
+
+            // A second display, deactivated, gets its black camera.
+            var displays = Display.displays;
+            Display.displays = new[] { displays[0], new Display() };
+            Assert.True(DisplayActivating.Instance.ActivateDisplay(1));
+            DisplayActivating.Instance.DeactivateDisplay(1);
+            Display.displays = displays;
+            Assert.Equal(1, EngineLoop.GameObjects.Single(go => go.name == "_blackCamera" && go.transform.parent == null).GetComponent<Camera>().targetDisplay);
+
+            // A UFO drop paused for a frame (no time passes) goes on from where it was.
+            EngineLoop.GameObjects.First(go => go.name == "UFODrop").GetComponent<UFODrop>().Init(new[] { new UFODrop.UFOPlData { PlayerID = 2, Amount = 500 } });
+            EngineLoop.Step(0.05f);
+            EngineLoop.Step(0f);
+            Run(() => false, 1);
+            Assert.False(float.IsNaN(Child("UFODrop", "_UFOTransform").transform.position.x));
+        }
+
+        [Fact]
+        public void PlayerPanelFollowsItsPlaceBalanceAndWinSum()
+        {
+            Rocket();
+            Assert.True(Run(() => Main == "Ready" && Balance(1) > 0, 10));
+            var player = EngineLoop.GameObjects.First(go => go.name == "P1").GetComponent<RocketPlayer>();
+            var balance = Child("P1", "tBalance").GetComponentsInChildren<TMP_Text>(true).Single();
+
+            // A balance rise while the win info shows leaves the balance text free.
+            Model.Set("P1Status", EPilotPlayerStateType.WinInfo);
+            Model.EventManager.Invoke("OnP1BalanceUpAnim");
+            Model.Set("P1Balance", 123400L);
+            Assert.Equal("1234.00 EUR", balance.text);
+
+            // The panel moved from place 0 back to place 1 hears no more of place 0.
+            player.PlayerDeviceUpdate(new ConsoleDevice(0));
+            player.PlayerDeviceUpdate(new ConsoleDevice(1));
+            Model.Set("P0Error", "Lost");
+            Assert.NotEqual("Lost", Child("P1", "tError").GetComponent<TMP_Text>().text);
+
+            // The win sum grows to the same size each time.
+            var winSum = Child("P1", "winSumEffectAnim").GetComponent<WinSumEffectAnim>();
+            for (var i = 0; i < 2; i++)
+            {
+                winSum.Play("5.00 EUR", 2f);
+                Run(() => false, 1);
+            }
+
+            Assert.Equal(2f, winSum.GetComponentsInChildren<TMP_Text>(true).Single().transform.localScale.x, 3);
         }
 
         [Fact]

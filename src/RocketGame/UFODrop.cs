@@ -482,6 +482,11 @@ namespace RocketGame
 
     public void Update(float T, Vector2 x, Vector2? xd = null)
     {
+      if (T == 0f)
+      {
+        return;
+      }
+
       if (xd == null)
       {
         xd = (x - xp) / T;

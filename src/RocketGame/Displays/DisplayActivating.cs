@@ -60,7 +60,7 @@ namespace RocketGame.Displays
                 Log.Info($"Deactivate display {index}");
                 _usedDisplays[index] = Instantiate(_blackCamera);
                 _usedDisplays[index].gameObject.SetActive(true);
-                _blackCamera.targetDisplay = index;
+                _usedDisplays[index].targetDisplay = index;
             }
         }
 

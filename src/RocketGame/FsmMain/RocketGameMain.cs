@@ -67,7 +67,7 @@ namespace RocketGame.FsmMain
         {
             if (!Cfg.TestMode)
             {
-                Cursor.visible = false;
+                Cursor.visible = true;
             }
         }
 

@@ -337,7 +337,7 @@ namespace RocketGame.FsmPlayer
                 {
                     _lastBetDefault = betDefault;
                 }
-                else if (_lastBetDefault == 0)
+                else
                 {
                     Fsm.Invoke("OnBetDefaultChanged");
                 }

@@ -94,7 +94,7 @@ namespace RocketGame.PilotCommon.UI
             _closeAnim.Play();
             _targetText = newMsg;
             Path = CPath.Create()
-                .Wait(_openAnim.Time)
+                .Wait(_closeAnim.Time)
                 .Action(() =>
                 {
                     _tMessage.SetText(_targetText);

@@ -179,7 +179,6 @@ namespace RocketGame.UI.Players
 
         public void OnBalanceUpAnim()
         {
-            tBalance.BlockSetText = true;
             const float timeTextAnim = 0.5f;
 
             var state = _pilotStatus;
@@ -190,6 +189,7 @@ namespace RocketGame.UI.Players
                 return;
             }
             
+            tBalance.BlockSetText = true;
             Path = CPath.Create()
                 .Action(() =>
                 {
@@ -355,7 +355,7 @@ namespace RocketGame.UI.Players
         {
             if (Index != device.PlayerIndex)
             {
-                if (Index > 0)
+                if (Index >= 0)
                 {
                     UnBind();
                 }

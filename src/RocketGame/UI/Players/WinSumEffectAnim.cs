@@ -11,11 +11,13 @@ namespace RocketGame.UI.Players
         [SerializeField] private TMP_Text _text;
         [SerializeField] private float _time = 0.5f;
 
+        private Vector3? _baseScale;
+
         public void Play(string text, float scale)
         {
             gameObject.SetActive(true);
             _text.text = text;
-            var baseScale = _text.transform.localScale;
+            var baseScale = _baseScale ??= _text.transform.localScale;
             Path = CPath.Create().EasingLinear(_time, 0f, scale, f => _text.transform.localScale = baseScale * f);
         }
     }

@@ -48,7 +48,7 @@ namespace SolreTec.RocketGame.Skin
                 return;
             }
 
-            for (int i = 0; i < _rocketElementsMap.Count; i++)
+            for (int i = 0; i < _rocketElementsMap.Count && i < skinParams.Count; i++)
             {
                 SetSkin(i, skinParams[i]);
             }
