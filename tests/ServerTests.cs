@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Google.Protobuf;
 using org.ElvoMex.Core;
+using org.ElvoMex.Core.FiniteStateMachine;
+using org.ElvoMex.Tools;
 using org.ElvoMex.Tools.Internal;
 using RocketGame.Popup;
 using SolreTec.Common.Internal.Client;
@@ -128,6 +131,56 @@ namespace Tests
             {
                 Assert.True(Run(() => IDB.IDB.Instance.LoadDevicePlayersStats(token).Values.Sum(p => p.GetValueOrDefault(EPlayerStatsType.BetCountTry)) > 0, 10, true));
             }
+
+            TestCfg.SaveSettings();
+            TestCfg.LoadSettings();
+            Assert.Equal((Env.Port, 2), (TestCfg.Settings.Port, TestCfg.Settings.MaxDevices));
+        }
+
+        // A load-test player's states, driven by the game states the server pushes, with no answers delivered.
+        [Fact]
+        public void LoadTestPlayerTakesInALaterRoundAndCancelsOnlyWhenRolled()
+        {
+            TestData();
+            TestCfg.LoadSettings();
+            var client = new TestRocketGameClient(ByteString.CopyFrom(KeyGenUtils.StringToByteArray(Token1)), 1);
+            Assert.True(Run(() => client.Client.IsConnected(), 10, true));
+            var data = new TestRocketPlayerCfg { Client = client, PlayerIndex = 1, PlayBet = new PPilotBet { Place = 1, Id = 1 } };
+            var fsm = new FSM();
+            fsm.Add(new SRocketTestBet(data));
+            fsm.Add(new SRocketTestCancelBetAwait(data));
+            fsm.Add(new SRocketTestPlay(data));
+            fsm.Add(new SRocketTestTakeAwait(data));
+            fsm.Add(new SRocketTestWaitNextRound(data));
+            Model.Set($"{client.TokenString}ServerBet1", new PPilotBet { Status = PPilotBetStatus.Accept });
+
+            void Step(PEventGameState state, int updates)
+            {
+                Model.Set(client.TokenString + "State", new PPilotState { GameState = state });
+                for (var i = 0; i < updates; i++)
+                {
+                    fsm.DoUpdate(0.1f);
+                }
+            }
+
+            // The round ends while a take is pending; the next round's take is sent.
+            fsm.Start("Take");
+            Step(PEventGameState.Play, 1);
+            Step(PEventGameState.Win, 2);
+            Assert.Equal("WaitNextRound", fsm.CurrentStateName);
+            fsm.Change("Take");
+            Step(PEventGameState.Play, 1);
+            Assert.Equal(2, data.Statistic.Stats[EPlayerStatsType.TakeCountTry]);
+
+            // A cancel rolled in a Bet state that the round left before it fired does not fire in a later Bet state.
+            TestCfg.Settings.CancelRate = 100;
+            fsm.Change("Bet");
+            Step(PEventGameState.Play, 1);
+            TestCfg.Settings.CancelRate = 0;
+            fsm.Change("Bet");
+            Step(PEventGameState.Bet, 20);
+            Assert.Equal("Bet", fsm.CurrentStateName);
+            client.Client.Dispose();
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace SolreTec.RocketGame.Test
 
         public static void SaveSettings()
         {
-            File.WriteAllText(System.IO.Path.Combine(Application.dataPath, "..", "TestServerData", "settings.txt"), JsonUtility.ToJson(new TestSettings()));
+            File.WriteAllText(System.IO.Path.Combine(Application.dataPath, "..", "TestServerData", "settings.txt"), JsonUtility.ToJson(Settings));
         }
     }
 }

@@ -20,6 +20,7 @@ namespace SolreTec.RocketGame.Test.TestFsmPlayer
 
         void Enter()
         {
+            _path = null;
             if (Random.Range(0, 100) < TestCfg.Settings.CancelRate)
             {
                 _path = new CPath()

@@ -46,6 +46,7 @@ namespace SolreTec.RocketGame.Test.TestFsmPlayer
             if (state.GameState != PEventGameState.Play)
             {
                 _requestOperation?.Dispose();
+                _request = false;
                 PlayerData.Statistic.AddStat(EPlayerStatsType.TakeLeaveState);
                 
                 Parent.Change("WaitNextRound");
