@@ -60,6 +60,12 @@ namespace Example
                 new ConsoleAppender { Layout = new PatternLayout("%level %logger: %message%newline"), Threshold = Level.Info });
             var local = args.Contains("local");
             var at = Array.IndexOf(args, "--seconds");
+            if (at >= 0 && at + 1 == args.Length)
+            {
+                Console.WriteLine("usage: <rocket|fruit|loadtest|bots|fsm|ping> [local] [--seconds N]");
+                return;
+            }
+
             var seconds = at >= 0 ? double.Parse(args[at + 1]) : 0;
             Action<string> typed = null;
             Func<string> inspect = null;

@@ -425,7 +425,7 @@ namespace SolreTec.RocketGame.Test
         public void AddMainInfoReport(StringBuilder sb, StringBuilder sbAdd)
         {
             TimeSpan timeSpan = TimeSpan.FromSeconds(Time.time);
-            sb.Append("Uptime: ").AppendFormat("{0:hh\\:mm\\:ss}", timeSpan).AppendLine();
+            sb.Append("Uptime: ").AppendFormat("{0:00}:{1:mm\\:ss}", (int)timeSpan.TotalHours, timeSpan).AppendLine();
             sb.Append("Settings: ").AppendLine(TestCfg.Settings.ToString()).AppendLine();
             
             sbAdd.AppendLine($"DEVICES Inited: {_enabledDevices:N0}/{_loadedDevices:N0}");

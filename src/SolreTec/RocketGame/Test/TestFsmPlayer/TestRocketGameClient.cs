@@ -101,10 +101,10 @@ namespace SolreTec.RocketGame.Test.TestFsmPlayer
 
             request ??= new PClientRequest();
 
-            request.Trx = requestRocket.Trx;
             request.Pilot = requestRocket;
             
             requestRocket.Trx = requestRocket.Trx.CheckAndGetTrx();
+            request.Trx = requestRocket.Trx;
             requestRocket.Token = Token;
 
             return Request(request)
