@@ -19,6 +19,7 @@ namespace RocketGame
 
         public void Init(uint player, string value)
         {
+            CancelInvoke("DisableThis");
             gameObject.SetActive(true);
             _anima.Play();
             _valueText.text = value;

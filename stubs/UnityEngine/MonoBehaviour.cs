@@ -1,5 +1,6 @@
-// Stands in for UnityEngine.MonoBehaviour (Invoke, StartCoroutine with `yield return null` steps), Coroutine and ScriptableObject.
+// Stands in for UnityEngine.MonoBehaviour (Invoke, CancelInvoke, StartCoroutine with `yield return null` steps), Coroutine and ScriptableObject.
 using System.Collections;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -11,17 +12,22 @@ namespace UnityEngine
 
         internal bool Running => _on && !_dying && !gameObject._dying;
 
+        private readonly Dictionary<string, int> _cancelledInvokes = new Dictionary<string, int>();
+
         public void Invoke(string methodName, float time)
         {
             var method = EngineLoop.FindMessage(GetType(), methodName);
+            _cancelledInvokes.TryGetValue(methodName, out var cancelled);
             EngineLoop.Post(() =>
             {
-                if (this)
+                if (this && _cancelledInvokes.GetValueOrDefault(methodName) == cancelled)
                 {
                     EngineLoop.Call(this, method);
                 }
             }, time);
         }
+
+        public void CancelInvoke(string methodName) => _cancelledInvokes[methodName] = _cancelledInvokes.GetValueOrDefault(methodName) + 1;
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {

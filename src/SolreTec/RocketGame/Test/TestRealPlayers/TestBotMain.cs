@@ -169,7 +169,7 @@ namespace SolreTec.RocketGame.Test.TestRealPlayers
 	    private void UpdateMainInfo()
 	    {
 		    _mainData.text =
-			    $"{TimeSpan.FromSeconds(Time.time):hh\\:mm\\:ss\\.ffff}" +
+			    $"{(int)TimeSpan.FromSeconds(Time.time).TotalHours:00}:{TimeSpan.FromSeconds(Time.time):mm\\:ss\\.ffff}" +
 			    $"\nDevices:{_devices.Count:N0}/{DevicesLoaded.Count:N0}" +
 			    $"\nPlayers:{_devices.Sum(d => d.Players.Count):N0}";
 	    }
