@@ -48,6 +48,7 @@ namespace Example
 {
     public static class Program
     {
+        private const string Usage = "usage: <rocket|fruit|loadtest|bots|fsm|ping> [local] [--seconds N]";
         private static readonly Dictionary<string, string> _shown = new Dictionary<string, string>();
         private static double _shownAt = -1;
 
@@ -62,7 +63,7 @@ namespace Example
             var at = Array.IndexOf(args, "--seconds");
             if (at >= 0 && at + 1 == args.Length)
             {
-                Console.WriteLine("usage: <rocket|fruit|loadtest|bots|fsm|ping> [local] [--seconds N]");
+                Console.WriteLine(Usage);
                 return;
             }
 
@@ -93,7 +94,7 @@ namespace Example
                     Ping(local);
                     break;
                 default:
-                    Console.WriteLine("usage: <rocket|fruit|loadtest|bots|fsm|ping> [local] [--seconds N]");
+                    Console.WriteLine(Usage);
                     return;
             }
 
