@@ -68,14 +68,14 @@ namespace RocketGame.FsmMain
 
         public List<RocketBetInfo> GetRandomRocketBetInfo()
         {
-            var set = new HashSet<ulong>();
-            while (set.Count < 4)
+            var deviceIds = new HashSet<ulong>();
+            while (deviceIds.Count < 4)
             {
-                set.Add((ulong)UnityEngine.Random.Range(100, 1000));
+                deviceIds.Add((ulong)UnityEngine.Random.Range(100, 1000));
             }
             
             _rocketBetInfos = new List<RocketBetInfo>();
-            foreach (var i in set)
+            foreach (var deviceId in deviceIds)
             {
                 for (int j = 1; j <= 5; j++)
                 {
@@ -84,9 +84,9 @@ namespace RocketGame.FsmMain
                         IsPlayer = false,
                         IsMobile = false,
                         IsCurrentDevice = false,
-                        Name = RocketUtils.CreateOtherPlayerName("", "", j, true, (ulong) i),
+                        Name = RocketUtils.CreateOtherPlayerName("", "", j, true, deviceId),
                         Place = 0,
-                        DeviceId = (ulong) i
+                        DeviceId = deviceId
                     });
                 }
             }
