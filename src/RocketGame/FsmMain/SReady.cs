@@ -23,7 +23,7 @@ namespace RocketGame.FsmMain
         public SReady(DynamicModel model) : base(model)
         {
             AddEnter(Enter);
-            AddEnter(RefreshBestList);
+            AddEnter(RefreshBetList);
             AddEnter(OnStateChanged);
             AddEnter(CheckBots);
             AddLoop(UpdatePath);
@@ -75,7 +75,7 @@ namespace RocketGame.FsmMain
             }
         }
 
-        public void RefreshBestList()
+        public void RefreshBetList()
         {
             Client
                 .Request(new PPilotGameRequest { Info = new PPilotInfo() })
