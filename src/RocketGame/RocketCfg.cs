@@ -10,7 +10,7 @@ namespace RocketGame
       return 0.5f;
     }
 
-    public static float GetTimeCounterFromValue(float rate)
+    public static float GetTimeCounterFromValue(float value)
     {
       return 0.5f;
     }
