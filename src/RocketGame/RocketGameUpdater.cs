@@ -45,8 +45,8 @@ namespace RocketGame
       }
 
       {
-        var h = res.Pilot.History;
-        if (h != null && h.Count > 0) Model.Set("History",
+        var history = res.Pilot.History;
+        if (history != null && history.Count > 0) Model.Set("History",
             res.Pilot.History
             .ToList());
       }
