@@ -158,8 +158,7 @@ namespace RocketGame.FsmPlayer
 
         protected virtual string ReturnState()
         {
-            var pState = State;
-            if (pState.GameState == PEventGameState.Bet)
+            if (State.GameState == PEventGameState.Bet)
             {
                 return "Ready";
             }
