@@ -47,7 +47,7 @@ namespace RocketGame.FsmPlayer
 
         void CheckPilotBet()
         {
-            var bet = CurrentPilotBets.FirstOrDefault(b => b.Place == (ulong) PlayerIndex && PilotBet.Id == b.Id);
+            var bet = CurrentPilotBets.FirstOrDefault(b => b.Place == PlayerIndex && PilotBet.Id == b.Id);
             if (bet != null && State.GameState != PEventGameState.Bet && bet.Win > 0)
             {
                 PlayerLogWarn($"FOUND INCORRECTLY HANDLE BET in TakeWait state: {bet}");
