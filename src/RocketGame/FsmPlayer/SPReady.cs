@@ -65,7 +65,7 @@ namespace RocketGame.FsmPlayer
 
                 if (key != ECustomInputCode.DoubleButton)
                 {
-                    if ((DateTime.Now - _lastClick).TotalMilliseconds < DetectInactiveSeconds)
+                    if ((DateTime.Now - _lastClick).TotalMilliseconds < 300)
                         return;
                     _lastClick = DateTime.Now;
                 }

@@ -30,7 +30,7 @@ namespace RocketGame.FsmPlayer
 
         public void OnDeviceEvent(ECustomInputCode key, bool value)
         {
-            if ((DateTime.Now - _lastClick).TotalMilliseconds < DetectInactiveSeconds) return;
+            if ((DateTime.Now - _lastClick).TotalMilliseconds < 300) return;
 
             if (!value)
             {
