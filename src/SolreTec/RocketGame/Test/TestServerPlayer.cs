@@ -38,7 +38,7 @@ namespace SolreTec.RocketGame.Test
 
         public void EventHandle(PGameEvent ev)
         {
-            if (ev.Balance != null && (long)ev.Balance.Place == Data.PlayerIndex)
+            if (ev.Balance != null && ev.Balance.Place == Data.PlayerIndex)
             {
                 if (ev.Balance.Amount > 0)
                 {
@@ -52,20 +52,20 @@ namespace SolreTec.RocketGame.Test
                 }
             }
             
-            if (ev.Jackpot != null && (long)ev.Jackpot.Place == Data.PlayerIndex)
+            if (ev.Jackpot != null && ev.Jackpot.Place == Data.PlayerIndex)
             {
                 Data.Statistic.AddStat(TestFsmPlayer.EPlayerStatsType.JackpotEvent, 1);
                 Data.Statistic.AddStat(TestFsmPlayer.EPlayerStatsType.JackpotEventSum, ev.Jackpot.Amount);
                 FileLogger.Event($"[AccountId={Data.Client.AccountId}][Token={MaskToken(Data.Client.TokenString)}][Player={Data.PlayerIndex}] JACKPOT event: {ev}");
             }
             
-            if (ev.FinalBonus != null && (long)ev.FinalBonus.Place == Data.PlayerIndex)
+            if (ev.FinalBonus != null && ev.FinalBonus.Place == Data.PlayerIndex)
             {
                 Data.Statistic.AddStat(TestFsmPlayer.EPlayerStatsType.FinalBonusEvent, 1);
                 Data.Statistic.AddStat(TestFsmPlayer.EPlayerStatsType.FinalBonusEventSum, ev.FinalBonus.Amount);
             }
             
-            if (ev.GlobalJackpot != null && string.Equals(ev.GlobalJackpot.Token.ToKeyString(), Data.Client.TokenString, StringComparison.CurrentCultureIgnoreCase) && (long)ev.GlobalJackpot.Place == Data.PlayerIndex)
+            if (ev.GlobalJackpot != null && string.Equals(ev.GlobalJackpot.Token.ToKeyString(), Data.Client.TokenString, StringComparison.CurrentCultureIgnoreCase) && ev.GlobalJackpot.Place == Data.PlayerIndex)
             {
                 Data.Statistic.AddStat(TestFsmPlayer.EPlayerStatsType.GlobalJackpotEvent, 1);
                 Data.Statistic.AddStat(TestFsmPlayer.EPlayerStatsType.GlobalJackpotEventSum, ev.GlobalJackpot.Amount);
