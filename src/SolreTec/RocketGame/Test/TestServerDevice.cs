@@ -17,7 +17,7 @@ namespace SolreTec.RocketGame.Test
         public TestRocketGameClient Client;
         private bool _isInitRequest;
         public bool IsNotRegister;
-        public bool IsDublicate;
+        public bool IsDuplicate;
         public float LastUpdateTime;
         private Dictionary<int, Dictionary<EPlayerStatsType, long>> _playersStats =
                 new Dictionary<int, Dictionary<EPlayerStatsType, long>>();
@@ -43,14 +43,14 @@ namespace SolreTec.RocketGame.Test
 
                 if (res.Connection != null && res.Connection.Result == PResult.DuplicateConnection)
                 {
-                    IsDublicate = true;
+                    IsDuplicate = true;
                     return;
                 }
 
                 if (res.Pilot == null || res.Pilot.State == null)
                     return;
 
-                IsDublicate = false;
+                IsDuplicate = false;
                 IsNotRegister = false;
                 Enabled = true;
                 var bets = res.Pilot.Info.Bets.ToArray();

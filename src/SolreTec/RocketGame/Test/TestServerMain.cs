@@ -376,7 +376,7 @@ namespace SolreTec.RocketGame.Test
                     _disconnectedDevices++;
                 }
 
-                if (device.IsDublicate)
+                if (device.IsDuplicate)
                 {
                     _duplicateDevices++;
                 }
