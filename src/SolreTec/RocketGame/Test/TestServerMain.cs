@@ -508,20 +508,20 @@ namespace SolreTec.RocketGame.Test
             long sumGlobalJackpotEvent = _totalStats[TestFsmPlayer.EPlayerStatsType.GlobalJackpotEventSum];
             long cntBetLucky = _totalStats[TestFsmPlayer.EPlayerStatsType.BetLucky];
             
-            double procentCancelBet = countBet > 0 ? (double)cntCancel / countBet * 100 : 0;
-            double procentSuccessBetTakes = countBet - cntCancel > 0 ? (double)countTake / (countBet - cntCancel) * 100 : 0;
-            double procentRtp = sumPlaceBet > 0 ? (double)sumWinTake / sumPlaceBet * 100 : 0;
+            double percentCancelBet = countBet > 0 ? (double)cntCancel / countBet * 100 : 0;
+            double percentSuccessBetTakes = countBet - cntCancel > 0 ? (double)countTake / (countBet - cntCancel) * 100 : 0;
+            double percentRtp = sumPlaceBet > 0 ? (double)sumWinTake / sumPlaceBet * 100 : 0;
 
             long sumWinWithJp = sumWinTake + sumJackpotEvent + sumGlobalJackpotEvent;
-            double procentRtpWithJp = sumPlaceBet > 0 ? (double)sumWinWithJp / sumPlaceBet * 100 : 0;
+            double percentRtpWithJp = sumPlaceBet > 0 ? (double)sumWinWithJp / sumPlaceBet * 100 : 0;
             
-            double procentLuckyBet = countBet > 0 ? (double)cntBetLucky / countBet * 100 : 0;
+            double percentLuckyBet = countBet > 0 ? (double)cntBetLucky / countBet * 100 : 0;
             
-            sb.Append("Bet Lucky: ").AppendFormat("{0:F2}%", procentLuckyBet).AppendLine();
-            sb.Append("Bet Take: ").AppendFormat("{0:F2}%", procentSuccessBetTakes).AppendLine();
-            sb.Append("Bet Cancel: ").AppendFormat("{0:F2}%", procentCancelBet).AppendLine();
-            sb.Append("BET RTP: ").AppendFormat("{0:F2}%", procentRtp).AppendLine();
-            sb.Append("RTP with JP: ").AppendFormat("{0:F2}%", procentRtpWithJp).AppendLine();
+            sb.Append("Bet Lucky: ").AppendFormat("{0:F2}%", percentLuckyBet).AppendLine();
+            sb.Append("Bet Take: ").AppendFormat("{0:F2}%", percentSuccessBetTakes).AppendLine();
+            sb.Append("Bet Cancel: ").AppendFormat("{0:F2}%", percentCancelBet).AppendLine();
+            sb.Append("BET RTP: ").AppendFormat("{0:F2}%", percentRtp).AppendLine();
+            sb.Append("RTP with JP: ").AppendFormat("{0:F2}%", percentRtpWithJp).AppendLine();
         }
         
         private void DestroyThis()
