@@ -31,10 +31,10 @@ namespace SolreTec.RocketGame.Test.TestFsmPlayer
             {
                 return;
             }
-            PlaceBet();
+            CancelBet();
         }
 
-        public void PlaceBet()
+        public void CancelBet()
         {
             _request = true;
             
