@@ -266,8 +266,8 @@ namespace SolreTec.RocketGame.Test.TestRealPlayers
             var cancelRate = placeBetSuccess > 0 ? (double)cancelBetSuccess / placeBetSuccess * 100.0 : 0.0;                 // отмена: успех / размещённые
             var takeRate = (placeBetSuccess - cancelBetSuccess) > 0 ? (double)takeBetSuccess / (placeBetSuccess - cancelBetSuccess) * 100.0 : 0.0; // принятие: успех / (размещённые - отменённые)
             var betRtp = placeBetSum > 0 ? (double)takeBetWin / placeBetSum * 100.0 : 0.0;                                     // RTP: успешные выигрыши / суммарные ставки
-            var jackpotWinSum = takeBetWin + eventJackpotWin + eventGlobalJackpotWin;
-            var rtpWithJp = placeBetSum > 0 ? (double)jackpotWinSum / placeBetSum * 100.0 : 0.0;                               // RTP с джекпотом
+            var winSumWithJp = takeBetWin + eventJackpotWin + eventGlobalJackpotWin;
+            var rtpWithJp = placeBetSum > 0 ? (double)winSumWithJp / placeBetSum * 100.0 : 0.0;                               // RTP с джекпотом
             var luckyRate = placeBetSuccess > 0 ? (double)placeBetLucky / placeBetSuccess * 100.0 : 0.0;
 
             var sb = new StringBuilder();
@@ -323,9 +323,9 @@ namespace SolreTec.RocketGame.Test.TestRealPlayers
                 }
             }
             
-            foreach (var kvp in currentStates.Keys)
+            foreach (var stateName in currentStates.Keys)
             {
-                _allStates.TryAdd(kvp, new StateStats());
+                _allStates.TryAdd(stateName, new StateStats());
             }
 
             var sb = new StringBuilder();
