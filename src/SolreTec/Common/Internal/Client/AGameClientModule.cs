@@ -43,8 +43,8 @@ namespace SolreTec.Common.Internal.Client
         {
             if (!string.IsNullOrEmpty(stateName))
             {
-                org.ElvoMex.Core.Settings.Model.Set(("Name"),GameUtils.FirstCharToUpper(stateName));
-                GlobalModel.Set(("Name"),GameUtils.FirstCharToUpper(stateName));
+                org.ElvoMex.Core.Settings.Model.Set("Name",GameUtils.FirstCharToUpper(stateName));
+                GlobalModel.Set("Name",GameUtils.FirstCharToUpper(stateName));
             }
         }
 
@@ -83,7 +83,7 @@ namespace SolreTec.Common.Internal.Client
         
         protected void UpdateReferrer(ulong referrerId)
         {
-            GlobalModel.Set(("ReferrerId"),(long)referrerId);
+            GlobalModel.Set("ReferrerId",(long)referrerId);
         }
 
         protected void UpdateBalance(Google.Protobuf.Collections.RepeatedField<PBalance> balances)
