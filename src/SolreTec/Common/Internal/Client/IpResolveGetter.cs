@@ -12,7 +12,7 @@ namespace SolreTec.Common.Internal.Client
     public class IpResolveGetter
     {
         public IObservable<List<ServerAddressData>> SelectIps(List<ServerDataConnection> connections,
-            List<ServerAddressData> list)
+            List<ServerAddressData> initialServers)
         {
             return Observable.Create<List<ServerAddressData>>(observer =>
                     {
@@ -21,7 +21,7 @@ namespace SolreTec.Common.Internal.Client
                         {
                             try
                             {
-                                var serversList = new List<ServerAddressData>(list);
+                                var serversList = new List<ServerAddressData>(initialServers);
 
                                 foreach (var connection in connections)
                                 {
@@ -146,21 +146,21 @@ namespace SolreTec.Common.Internal.Client
 
             for (var i = 0; i < answerCount; i++)
             {
-                var nameStart = SkipName(response, pos);
-                var type = (ushort)((response[nameStart] << 8) | response[nameStart + 1]);
-                var dataLen = (ushort)((response[nameStart + 8] << 8) | response[nameStart + 9]);
+                var offset = SkipName(response, pos);
+                var type = (ushort)((response[offset] << 8) | response[offset + 1]);
+                var dataLen = (ushort)((response[offset + 8] << 8) | response[offset + 9]);
 
-                nameStart += 10;
+                offset += 10;
 
 
                 if (type == 1)
                 {
                     var ipBytes = new byte[dataLen];
-                    Array.Copy(response, nameStart, ipBytes, 0, dataLen);
+                    Array.Copy(response, offset, ipBytes, 0, dataLen);
                     ips.Add(new IPAddress(ipBytes));
                 }
 
-                pos = nameStart + dataLen;
+                pos = offset + dataLen;
             }
 
             return ips;
