@@ -61,8 +61,7 @@ namespace IDB
 
         public void Init()
         {
-            var setts = TestCfg.Settings;
-            if (!setts.SavePlayersToDb)
+            if (!TestCfg.Settings.SavePlayersToDb)
             {
                 return;
             }
