@@ -141,7 +141,7 @@ namespace SolreTec.Common.Internal.Client
                                 return;
                             }
 
-                            // Запоминаем сервер только если он про}верен и это первый успешный или быстрее предыдущего
+                            // Запоминаем сервер только если он проверен и это первый успешный или быстрее предыдущего
                             if (ping > 0)
                             {
                                 if (bestServer == null || ping < bestServer.Ping)
