@@ -80,7 +80,7 @@ namespace RocketGame
     public UFOVFXPool VFXPool;
 
     private Transform _mainTr;
-    private CPath _rewardAnimatioPath;
+    private CPath _rewardAnimationPath;
     private CPath _flashRayPath;
 
     [Serializable]
@@ -115,8 +115,8 @@ namespace RocketGame
 
       Log.Info("Init UFO " + string.Join("\n", data));
 
-      _rewardAnimatioPath?.StopPath();
-      _rewardAnimatioPath = null;
+      _rewardAnimationPath?.StopPath();
+      _rewardAnimationPath = null;
 
       Path?.StopPath();
       transform.localScale = Vector3.zero;
@@ -148,9 +148,9 @@ namespace RocketGame
 
       Path.Wait(0.5f);
 
-      List<int> playerIndecies = Model.Get<List<int>>("ActivePlayerIndexes") ?? new List<int>();
-      playerIndecies.Sort();
-      int totalActivePlayers = playerIndecies.Count;
+      List<int> playerIndices = Model.Get<List<int>>("ActivePlayerIndexes") ?? new List<int>();
+      playerIndices.Sort();
+      int totalActivePlayers = playerIndices.Count;
 
       float timePerPlayer = GivePlayersTime / Math.Max(totalActivePlayers, 1);
       float halfDipTimePerPlayer = UFODipTime * 0.5f / data.Length;
@@ -160,12 +160,12 @@ namespace RocketGame
       foreach (UFOPlData playerData in data)
       {
         int playerIndex = (int)playerData.PlayerID;
-        if (!playerIndecies.Contains(playerIndex)) continue;
+        if (!playerIndices.Contains(playerIndex)) continue;
 
         Transform anchor = Model.Get<Transform>(string.Format("P{0}Anchor", playerData.PlayerID));
         if (anchor == null) continue;
 
-        int playerIndexInTotalPlayers = playerIndecies.IndexOf(playerIndex);
+        int playerIndexInTotalPlayers = playerIndices.IndexOf(playerIndex);
         AddMoveToPlayerAnimation(playerData, anchor, timePerPlayer, halfDipTimePerPlayer, playerIndexInTotalPlayers, lastMovedPlayerIndex, rewardRemainingForPlayers);
         rewardRemainingForPlayers -= playerData.Amount;
 
@@ -176,7 +176,7 @@ namespace RocketGame
 
       if (totalActivePlayers > 0 && lastMovedPlayerIndex < lastPlayerIndexInTotalPlayers)
       {
-        int lastPlayerIndexInGame = playerIndecies[lastPlayerIndexInTotalPlayers];
+        int lastPlayerIndexInGame = playerIndices[lastPlayerIndexInTotalPlayers];
 
         Transform anchor = Model.Get<Transform>(string.Format("P{0}Anchor", lastPlayerIndexInGame));
         if (anchor)
@@ -292,8 +292,8 @@ namespace RocketGame
 
     private void AddRewardAnimation(float time, long from, long to)
     {
-      _rewardAnimatioPath?.StopPath();
-      _rewardAnimatioPath = CreateNewPath(false).EasingLinear(time, from, to, progress =>
+      _rewardAnimationPath?.StopPath();
+      _rewardAnimationPath = CreateNewPath(false).EasingLinear(time, from, to, progress =>
       {
         long currentValue = (long)Mathf.Floor(progress);
         SetValueText(currentValue);
@@ -363,8 +363,8 @@ namespace RocketGame
       .Wait(2f)
       .Action(() =>
       {
-        _rewardAnimatioPath?.StopPath();
-        _rewardAnimatioPath = null;
+        _rewardAnimationPath?.StopPath();
+        _rewardAnimationPath = null;
 
         CoinsPS.transform.SetParent(_UFOTransform);
         gameObject.SetActive(false);
