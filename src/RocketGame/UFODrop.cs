@@ -318,7 +318,7 @@ namespace RocketGame
       });
     }
 
-    private void AddLastPositionAnimation(float timePerPlayer, int totalPlayers, int lastMovedPlayerIndex)
+    private void AddLastPositionAnimation(float timePerPlayer, int lastPlayerIndex, int lastMovedPlayerIndex)
     {
       Vector3 anchor = StartPosGlobalCorrect;
       Vector3 startLerpPos = Vector3.zero;
@@ -330,7 +330,7 @@ namespace RocketGame
         startLerpPos = _mainTr.position;
         endLerpPos = new Vector3(anchor.x, anchor.y + AnchorOffsetY, anchor.z);
       })
-      .EasingLinear(timePerPlayer * (totalPlayers - lastMovedPlayerIndex), 0, 1f, t =>
+      .EasingLinear(timePerPlayer * (lastPlayerIndex - lastMovedPlayerIndex), 0, 1f, t =>
       {
         _mainTr.position = Vector3.Lerp(startLerpPos, endLerpPos, t);
       });
