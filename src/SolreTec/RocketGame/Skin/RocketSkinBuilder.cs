@@ -90,7 +90,7 @@ namespace SolreTec.RocketGame.Skin
         private void SetDefaultOrDisabledSkin(int elementType)
         {
             if (!_rocketElementsMap.ContainsKey(elementType)) return;
-            if (ChekRequiredElement(elementType))
+            if (CheckRequiredElement(elementType))
             {
                 ApplySkin(elementType, _defaultSkinIndeces);
                 return;
@@ -99,7 +99,7 @@ namespace SolreTec.RocketGame.Skin
             DisableImages(elementType);
         }
 
-        private bool ChekRequiredElement(int indexElement)
+        private bool CheckRequiredElement(int indexElement)
         {
             return _requiredElements.Any((element) => (int) element == indexElement);
         }
