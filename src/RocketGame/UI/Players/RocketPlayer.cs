@@ -63,7 +63,7 @@ namespace RocketGame.UI.Players
         public RocketPlayer()
         {
             AddAwake(AwakeThis);
-            AddStart(_StartThis);
+            AddStart(StartThis);
             AddDestroy(UnBind);
         }
 
@@ -74,7 +74,7 @@ namespace RocketGame.UI.Players
             OnPlayerStatusChanged();
         }
 
-        protected void _StartThis()
+        protected void StartThis()
         {
             OnBetChanged();
             OnBalanceChanged();
