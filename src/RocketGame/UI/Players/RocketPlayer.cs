@@ -139,7 +139,7 @@ namespace RocketGame.UI.Players
             tKf.text = Text.Get("app.values.format.kf", new TextFormatValue((long)pilotBet.Kf));
             tWin.text = GameUtils.GetFormattedValueString((long)pilotBet.Win, Currency);
             
-            var timeTextAnim = RocketCfg.GetTimeCounterFromValue((float) pilotBet.Win);
+            var timeTextAnim = RocketCfg.GetTimeCounterFromValue(pilotBet.Win);
             Path = CPath.Create();
 
             if (WinEffect)
