@@ -260,8 +260,7 @@ namespace RocketGame.UI.Players
         
         private void OnBetChanged()
         {
-            var value = GameUtils.GetFormattedValueString(Bet, Currency);
-            tBet.text = value;
+            tBet.text = GameUtils.GetFormattedValueString(Bet, Currency);
         }
         
         private void OnBetAnim()

@@ -69,9 +69,7 @@ namespace SolreTec.RocketGame.InternalRocket
         /// </summary>
         public IObservable<PClientResponse> RequestReconnect()
         {
-            var res = Request(new PPilotGameRequest { Info = new PPilotInfo() }, addConnection: true);
-
-            return res;
+            return Request(new PPilotGameRequest { Info = new PPilotInfo() }, addConnection: true);
         }
 
         public IObservable<PClientResponse> RequestPin()
