@@ -57,9 +57,9 @@ namespace FruitSlots._SRC
             animator.SetBool("IsWin", false);
             frame.sprite = sectorConfig.NormalFrame;
             Vector3 initScale = icon.transform.localScale;
-            Path = new CPath().EasingLinear(0.2f, 0f, 1f, _ =>
+            Path = new CPath().EasingLinear(0.2f, 0f, 1f, t =>
             {
-                icon.transform.localScale = Vector3.Lerp(initScale, _targetScale, _);
+                icon.transform.localScale = Vector3.Lerp(initScale, _targetScale, t);
             });
             _material.SetColor("_ShineColor", sectorConfig.ShineColor.Evaluate(0));
             _material.SetFloat("_Glow", sectorConfig.HighlightGlowEffect.Evaluate(0));
@@ -80,9 +80,9 @@ namespace FruitSlots._SRC
 
         private void HighlightDirty()
         {
-            Path = new CPath().EasingLinear(sectorConfig.HighlightIdleTime, 0f, 2f, _ =>
+            Path = new CPath().EasingLinear(sectorConfig.HighlightIdleTime, 0f, 2f, t =>
             {
-                _material.SetFloat("_Glow", sectorConfig.HighlightIdleGlowEffect.Evaluate(_));
+                _material.SetFloat("_Glow", sectorConfig.HighlightIdleGlowEffect.Evaluate(t));
                 
             }).Action(() =>
             {
@@ -93,10 +93,10 @@ namespace FruitSlots._SRC
         }
         public void Highlight(float? time = null)
         {
-            Path = new CPath().EasingLinear(time ?? sectorConfig.Time, 0f, 1f, _ =>
+            Path = new CPath().EasingLinear(time ?? sectorConfig.Time, 0f, 1f, t =>
             {
-                _material.SetFloat("_Glow", sectorConfig.HighlightGlowEffect.Evaluate(_));
-                icon.transform.localScale = _targetScale * sectorConfig.IconScale.Evaluate(_);
+                _material.SetFloat("_Glow", sectorConfig.HighlightGlowEffect.Evaluate(t));
+                icon.transform.localScale = _targetScale * sectorConfig.IconScale.Evaluate(t);
                 
             }).Action(() =>
             {
