@@ -63,7 +63,7 @@ namespace RocketGame.UI.Players
         public RocketPlayer()
         {
             AddAwake(AwakeThis);
-            AddStart(_StartThis);
+            AddStart(StartThis);
             AddDestroy(UnBind);
         }
 
@@ -74,7 +74,7 @@ namespace RocketGame.UI.Players
             OnPlayerStatusChanged();
         }
 
-        protected void _StartThis()
+        protected void StartThis()
         {
             OnBetChanged();
             OnBalanceChanged();
@@ -139,7 +139,7 @@ namespace RocketGame.UI.Players
             tKf.text = Text.Get("app.values.format.kf", new TextFormatValue((long)pilotBet.Kf));
             tWin.text = GameUtils.GetFormattedValueString((long)pilotBet.Win, Currency);
             
-            var timeTextAnim = RocketCfg.GetTimeCounterFromValue((float) pilotBet.Win);
+            var timeTextAnim = RocketCfg.GetTimeCounterFromValue(pilotBet.Win);
             Path = CPath.Create();
 
             if (WinEffect)
@@ -260,8 +260,7 @@ namespace RocketGame.UI.Players
         
         private void OnBetChanged()
         {
-            var value = GameUtils.GetFormattedValueString(Bet, Currency);
-            tBet.text = value;
+            tBet.text = GameUtils.GetFormattedValueString(Bet, Currency);
         }
         
         private void OnBetAnim()
