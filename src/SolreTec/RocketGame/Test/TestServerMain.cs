@@ -186,14 +186,14 @@ namespace SolreTec.RocketGame.Test
 
         public List<TestDeviceInfo> LoadTokenFromJson()
         {
-            string pathToLogs = System.IO.Path.Combine(TestCfg.Path, "devices");
+            string pathToDevicesFolder = System.IO.Path.Combine(TestCfg.Path, "devices");
             
             List<TestDeviceInfo> tokens = new ();
-            if (!Directory.Exists(pathToLogs))
+            if (!Directory.Exists(pathToDevicesFolder))
             {
                 return tokens;
             }
-            string[] pathDevices = Directory.GetFiles(pathToLogs, "*.json");
+            string[] pathDevices = Directory.GetFiles(pathToDevicesFolder, "*.json");
 
             foreach (string pathDevice in pathDevices)
             {
@@ -240,14 +240,14 @@ namespace SolreTec.RocketGame.Test
 
         public static List<TestDeviceInfo> LoadAllManyTokens()
         {
-            string pathToLogs = System.IO.Path.Combine(TestCfg.Path, "devices");
+            string pathToDevicesFolder = System.IO.Path.Combine(TestCfg.Path, "devices");
             
             List<TestDeviceInfo> tokens = new ();
-            if (!Directory.Exists(pathToLogs))
+            if (!Directory.Exists(pathToDevicesFolder))
             {
                 return tokens;
             }
-            string[] pathDevices = Directory.GetFiles(pathToLogs, "*.json");
+            string[] pathDevices = Directory.GetFiles(pathToDevicesFolder, "*.json");
 
             foreach (string pathDevice in pathDevices)
             {
